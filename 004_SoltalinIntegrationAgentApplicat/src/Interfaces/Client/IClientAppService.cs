@@ -1,0 +1,11 @@
+using Soltalin.Integration.Agent.Domain.Entities.Integracao;
+using Soltalin.Integration.Agent.Domain.ValueObjects;
+using Soltalin.Integration.Agent.Domain.ValueObjects.Integracao;
+
+namespace Soltalin.Integration.Agent.Application.Interfaces.Client
+{
+    /// <summary>
+    /// Marker interface grouping client-side services; it adds no members to the base contract.
+    /// </summary>
+    public interface IClientAppService : IAppServiceBase { }
+}

@@ -1,0 +1,9 @@
+namespace Soltalin.Integration.Agent.Infra.DataClient
+{
+    class BHelper
+    {
+        public BHelper()
+        {
+        }
+    }
+}
