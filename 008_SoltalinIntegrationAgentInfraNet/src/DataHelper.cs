@@ -171,14 +171,14 @@ namespace Soltalin.Integration.Agent.Infra.Network
         {
             errorResult = null;
 
-            var discoveryClient = new TokenClient(Config.IdentityTokenEndPoint, Config.ClientId, Config.Secret);
+            var discoveryClient = new TokenClient(new HttpClient(), new TokenClientOptions { Address = Config.IdentityTokenEndPoint, ClientId = Config.ClientId, ClientSecret = Config.Secret });
             // Blocks on the async request with .Result, so the calling thread waits for the
             // identity server; a faulted request surfaces as an AggregateException, not as an
             // error Result.
-            var tokenResult = discoveryClient.RequestClientCredentialsAsync(Config.Scope).Result;
+            var tokenResult = discoveryClient.RequestClientCredentialsTokenAsync(Config.Scope).Result;
             if (tokenResult.IsError)
             {
-                var erroInfo = new StringBuilder(tokenResult.IsHttpError ? string.Format("\n\r\t=== FALHA ===\n\r\n\r{0} - {1}", tokenResult.HttpErrorStatusCode, tokenResult.HttpErrorReason) : string.Format("\n\r\t=== FALHA ===\n\r\n\r{0}", tokenResult.Json.ToString()));
+                var erroInfo = new StringBuilder(tokenResult.ErrorType == ResponseErrorType.Http ? string.Format("\n\r\t=== FALHA ===\n\r\n\r{0} - {1}", tokenResult.HttpStatusCode, tokenResult.HttpErrorReason) : string.Format("\n\r\t=== FALHA ===\n\r\n\r{0}", tokenResult.Json.ToString()));
 
                 errorResult = new Result("Problemas na recuperação do Token: " + erroInfo.ToString());
                 return null;

@@ -15,6 +15,7 @@ namespace Soltalin.Integration.Agent.CrossCutting.IoC.Common
     {
         void Debug(string caller, string details, IDictionary<string, string> properties = null);
         void Error(string caller, Exception exception, IDictionary<string, string> properties = null);
+        void Error(string caller, string details);
         void Error(string caller, string details, Exception exception, IDictionary<string, string> properties = null);
         void Warning(string caller, string details, IDictionary<string, string> properties = null);
         void Info(string caller, string details, IDictionary<string, string> properties = null);

@@ -7,6 +7,7 @@ namespace Soltalin.Integration.Agent.Domain.ValueObjects
     /// </summary>
     public enum AgentEnumServer
     {
+        Undefined = 0,
         IntegrationAgent = 1,
         IntegrationGestaoTarefasAgent = 2,
         IntegrationManager,

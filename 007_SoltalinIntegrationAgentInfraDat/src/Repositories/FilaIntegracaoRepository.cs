@@ -83,7 +83,7 @@ FROM FilaIntegracao F INNER JOIN
 	ORDER BY filter.FilaIntegracaoId DESC) partion
 	) source
 	ON F.FilaIntegracaoId = source.FilaIntegracaoId
-    ORDER BY F.FilaIntegracaoId;", (Versao > 6 ? ",Prioridade,ChavePrioridade,Versao" : string.Empty), ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfig * (page + 1), 0, Convert.ToInt32(TipoCadastroEnum.eSocial)));
+    ORDER BY F.FilaIntegracaoId;", (Versao > 6 ? ",Prioridade,ChavePrioridade,Versao" : string.Empty), ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfig * (page + 1), 0, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         /// <summary>
@@ -116,12 +116,12 @@ FROM FilaIntegracao F INNER JOIN
 	ORDER BY filter.FilaIntegracaoId DESC) partion
 	) source
 	ON F.FilaIntegracaoId = source.FilaIntegracaoId
-    ORDER BY F.FilaIntegracaoId;", ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfig * (page + 1), 1, Convert.ToInt32(TipoCadastroEnum.eSocial)));
+    ORDER BY F.FilaIntegracaoId;", ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfig * (page + 1), 1, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         public int GetAllItemsToMonitor()
         {
-            return DataHelper.Get<int>(string.Format("Select Count(1) from FilaIntegracao WHERE Status={0}  and CadastroId != {1}", 1, Convert.ToInt32(TipoCadastroEnum.eSocial)));
+            return DataHelper.Get<int>(string.Format("Select Count(1) from FilaIntegracao WHERE Status={0}  and CadastroId != {1}", 1, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         public int ChangeStatusError(IEnumerable<long> filaIntegracaoIds, Status? status, string retorno)
@@ -201,7 +201,7 @@ FROM FilaIntegracao F INNER JOIN
         {
             return DataHelper.Get<int>(string.Format(@"SELECT Count(1)
                     FROM FilaIntegracao 
-                    WHERE Status = {0}  and CadastroId != {1}", (int)Status.Pendente, Convert.ToInt32(TipoCadastroEnum.eSocial)));
+                    WHERE Status = {0}  and CadastroId != {1}", (int)Status.Pendente, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ from FilaIntegracao F Where F.FilaIntegracaoId in(
 				Fila.FilaIntegracaoId) filter
 	order by filter.FilaIntegracaoId desc) partion)
 order By F.FilaIntegracaoId;",
-            ServiceConfig.PagingConfig, ServiceConfig.PagingConfig * (page + 1), 1, Convert.ToInt32(TipoCadastroEnum.eSocial)));
+            ServiceConfig.PagingConfig, ServiceConfig.PagingConfig * (page + 1), 1, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         /// <summary>
@@ -260,7 +260,7 @@ from FilaIntegracao F Where F.FilaIntegracaoId in(
 				Fila.FilaIntegracaoId, Fila.DataAtualizacao) filter
 	order by filter.FilaIntegracaoId desc) partion)
 order By F.FilaIntegracaoId;",
-          ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfigMonitor * (page + 1), (int)Status.ESocialGerarArquivo, (int)Status.ESocialEnviado, (int)Status.ESocialConsultaLote, (int)Status.ESocialConsultaRecibo, Convert.ToInt32(TipoCadastroEnum.eSocial)));
+          ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfigMonitor * (page + 1), (int)Status.ESocialGerarArquivo, (int)Status.ESocialEnviado, (int)Status.ESocialConsultaLote, (int)Status.ESocialConsultaRecibo, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         /// <summary>
@@ -269,14 +269,14 @@ order By F.FilaIntegracaoId;",
         /// </summary>
         public int GetAllItemsToMonitorESocial()
         {
-            return DataHelper.Get<int>(string.Format("Select Count(1) from FilaIntegracao WHERE Status in ({0}, {1}, {2}, {3})  and CadastroId = {4}", (int)Status.ESocialGerarArquivo, (int)Status.ESocialEnviado, (int)Status.ESocialConsultaLote, (int)Status.ESocialConsultaRecibo, Convert.ToInt32(TipoCadastroEnum.eSocial)));
+            return DataHelper.Get<int>(string.Format("Select Count(1) from FilaIntegracao WHERE Status in ({0}, {1}, {2}, {3})  and CadastroId = {4}", (int)Status.ESocialGerarArquivo, (int)Status.ESocialEnviado, (int)Status.ESocialConsultaLote, (int)Status.ESocialConsultaRecibo, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         public int GetAllItemsToIntegrateESocial()
         {
             return DataHelper.Get<int>(string.Format(@"SELECT Count(1)
                     FROM FilaIntegracao 
-                    WHERE Status = {0} and CadastroId = {1}", (int)Status.ESocialAguardandoEnvioLote, Convert.ToInt32(TipoCadastroEnum.eSocial)));
+                    WHERE Status = {0} and CadastroId = {1}", (int)Status.ESocialAguardandoEnvioLote, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         /// <summary>

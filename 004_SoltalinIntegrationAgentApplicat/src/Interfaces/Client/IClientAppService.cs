@@ -1,6 +1,5 @@
 using Soltalin.Integration.Agent.Domain.Entities.Integracao;
 using Soltalin.Integration.Agent.Domain.ValueObjects;
-using Soltalin.Integration.Agent.Domain.ValueObjects.Integracao;
 
 namespace Soltalin.Integration.Agent.Application.Interfaces.Client
 {

@@ -11,7 +11,7 @@ namespace Soltalin.Integration.Agent.Domain.Services.Common
 		/// Never throws: on failure the exception message and stack trace are returned as the
 		/// result string, so callers must inspect the text.
 		/// </summary>
-		public static string AtualizarStatus(string v_iIdEvento, string v_sOperadorCodigo, string v_sReciboNumero, string v_sRetornoMensagem, int v_iStatusInterno, int? v_iStatusSerpro, string v_sXmlRetorno, ILogger logger)
+		public static string AtualizarStatus(string idEvento, string usuarioId, string protocolo, string retorno, int status, int? serproStatusCodigo, string xmlMsg, ILogger logger)
 		{
 			// One-slot array: empty for RetornarFiltro, then reused to carry the filter into
 			// GravarRetornoSerpro.
@@ -24,24 +24,24 @@ namespace Soltalin.Integration.Agent.Domain.Services.Common
 			{
 				logger.Debug(CALLER, "    - Iniciando obtenção do Filtro...");
 				// Late-bound COM creation by ProgID; the component must be registered on the host
-				// machine.
-				integrador = Activator.CreateInstance(Type.GetTypeFromProgID("TelvorixESocialIntegrador.clsIntegrador"));
+				// machine (under Mono, the class of that full name in the program's folder).
+				integrador = Microsoft.VisualBasic.Interaction.CreateObject("TelvorixESocialIntegrador.clsIntegrador");
 				filtro = integrador.GetType().InvokeMember("RetornarFiltro", System.Reflection.BindingFlags.InvokeMethod, null, integrador, @params);
 
-				filtro.IdEvento = v_iIdEvento;
-				filtro.OperadorCodigo = v_sOperadorCodigo;
-				filtro.ReciboNumero = v_sReciboNumero;
-				filtro.RetornoMensagem = v_sRetornoMensagem;
-				filtro.StatusInterno = v_iStatusInterno;
+				filtro.IdEvento = idEvento;
+				filtro.OperadorCodigo = usuarioId;
+				filtro.ReciboNumero = protocolo;
+				filtro.RetornoMensagem = retorno;
+				filtro.StatusInterno = status;
 				// Nulls become 0 and an empty string, so the COM member never receives null.
-				filtro.StatusSerpro = v_iStatusSerpro ?? 0;
-				filtro.Xml = v_sXmlRetorno ?? "";
+				filtro.StatusSerpro = serproStatusCodigo ?? 0;
+				filtro.Xml = xmlMsg ?? "";
 
 				@params[0] = filtro;
 				logger.Debug(CALLER, "    - Iniciando gracação do status no monitoramento...");
-				object retorno = integrador.GetType().InvokeMember("GravarRetornoSerpro", System.Reflection.BindingFlags.InvokeMethod, null, integrador, @params);
+				object resultado = integrador.GetType().InvokeMember("GravarRetornoSerpro", System.Reflection.BindingFlags.InvokeMethod, null, integrador, @params);
 				integrador = null;
-				return (string)retorno;
+				return (string)resultado;
 			}
 			catch (Exception ex)
 			{

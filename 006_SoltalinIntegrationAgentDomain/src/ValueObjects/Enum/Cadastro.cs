@@ -29,6 +29,8 @@ namespace Soltalin.Integration.Agent.Domain.ValueObjects.Enum
         Bancos = 21,
         Agencias = 22,
         FuncionarioDependentes = 23,
-        Convocacoes = 24
+        Convocacoes = 24,
+        EmpresaLicenciada = 25,
+        Unico = 26
     }
 }

@@ -7,6 +7,8 @@ namespace Soltalin.Integration.Agent.Domain.ValueObjects.Enum
     {
         None = 0,
         Xml = 1,
-        Json = 2
+        Json = 2,
+        Normal = 3,
+        Compactado = 4
     }
 }

@@ -41,5 +41,25 @@ namespace Soltalin.Integration.Agent.Domain.ValueObjects.Enum
         /// Registro em processamento (primeira tentativa de integracao)
         /// </summary>
         Processing = 6,
+
+        /// <summary>
+        /// Recusado pelo servidor por um erro que não é interno; será tentado novamente
+        /// </summary>
+        Blocked = 7,
+
+        // Nomes usados pelos repositórios e serviços para os status acima.
+        Pendente = None,
+        Processado = Proccessed,
+        Erro = Failed,
+        Error = Failed,
+        Confirmado = Finalized,
+        ProcessadoAdvertencia = Atencao,
+
+        // Status eSocial gravados na mesma coluna, com os números de StatusESocial.
+        ESocialAguardandoEnvioLote = (byte)StatusESocial.Aguardando,
+        ESocialEnviado = (byte)StatusESocial.Enviado,
+        ESocialGerarArquivo = (byte)StatusESocial.FilaTransmissaoSerpro,
+        ESocialConsultaLote = (byte)StatusESocial.TransmitidoSerpro,
+        ESocialConsultaRecibo = (byte)StatusESocial.AguardandoProcessamentoSerpro,
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using Soltalin.Integration.Agent.Application.Interfaces.Client.Agent;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
-using Soltalin.Integration.Agent.Domain.Entities.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Integracao.Client;
 using Soltalin.Integration.Agent.Domain.ValueObjects;
@@ -19,6 +18,11 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
     {
         public MonitorAppService(IFilaIntegracaoService filaIntegracaoService, IHttpClientService httpClientService, ILogger logger) : base(filaIntegracaoService, httpClientService, logger)
         {
+        }
+
+        public override bool Run()
+        {
+            return Execute(filaIntegracaoService.GetAllItemsToMonitor);
         }
 
         protected override void SendItem(int page, PagesForIntegration pagesForIntegration)

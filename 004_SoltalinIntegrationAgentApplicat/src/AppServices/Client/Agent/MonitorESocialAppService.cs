@@ -4,7 +4,6 @@ using System.Linq;
 using Soltalin.Integration.Agent.Application.Interfaces.Client.Agent;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
-using Soltalin.Integration.Agent.Domain.Entities.Common;
 using Soltalin.Integration.Agent.Domain.Entities.Integracao;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Integracao.Client;
@@ -21,6 +20,11 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
     {
         public MonitorESocialAppService(IFilaIntegracaoService filaIntegracaoService, IHttpClientService httpClientService, ILogger logger) : base(filaIntegracaoService, httpClientService, logger)
         {
+        }
+
+        public override bool Run()
+        {
+            return Execute(filaIntegracaoService.GetAllItemsToMonitorESocial);
         }
 
         protected override void SendItem(int page, PagesForIntegration pagesForIntegration)

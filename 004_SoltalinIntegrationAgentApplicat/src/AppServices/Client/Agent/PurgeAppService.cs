@@ -2,7 +2,6 @@ using System;
 using Soltalin.Integration.Agent.Application.Interfaces.Client.Agent;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
-using Soltalin.Integration.Agent.Domain.Entities.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Integracao.Client;
 using Soltalin.Integration.Agent.Domain.ValueObjects;

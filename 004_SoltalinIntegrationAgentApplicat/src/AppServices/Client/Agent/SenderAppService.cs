@@ -19,6 +19,11 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
         {
         }
 
+        public override bool Run()
+        {
+            return Execute(filaIntegracaoService.GetPagesForIntegration);
+        }
+
         /// <summary>
         /// Sends one page of queued items in batches; a batch that exceeds the size limit is split
         /// into single-item posts, and an item still too large on its own is marked as failed and
@@ -29,8 +34,8 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
             logger.Debug(Name, $"Buscando item da pagina {(page + 1)} para envio");
 
             var entities = filaIntegracaoService.GetItemsToIntegrate(page).ToArray()
-                .LocalizarEmpresaLicenciadaCol(item => item.TipoMensagem == (int?)MsgFormatType.Compactado, 
-                                               item => item.TipoMensagem == (int?)MsgFormatType.Normal, 
+                .LocalizarEmpresaLicenciadaCol(item => item.TipoMensagem == MsgFormatType.Compactado, 
+                                               item => item.TipoMensagem == MsgFormatType.Normal, 
                                                item => item.Mensagem, 
                                                item => {
                                                    // Every item carries the licensed company code
@@ -48,7 +53,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
                 var json = new { Id = Guid.NewGuid(), Items = items }.compressDynamicToUTF16();
                 var fileDetails = json.SizeFile();
                 logger.Warning(Name, $"Tamanho da mensagem: {fileDetails.Format} ");
-                if (fileDetails.Length > 2 && fileDetails.Size >= FileSize.MB)
+                if (fileDetails.Length > 2 && fileDetails.Size >= EnumSize.MB)
                 {
                     logger.Warning(Name, $"Tamanho da mensagem e superior ao permitido.");
 
@@ -59,7 +64,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
                         json = new { Id = Guid.NewGuid(), Items = new FilaIntegracao[] { item } }.compressDynamicToUTF16();
                         fileDetails = json.SizeFile();
                         logger.Warning(Name, $"Tamanho da mensagem: {fileDetails.Format} ");
-                        if (fileDetails.Length > 2 && fileDetails.Size >= FileSize.MB)
+                        if (fileDetails.Length > 2 && fileDetails.Size >= EnumSize.MB)
                         {
                             var mensagem = $"<<Cadastro {item.CadastroId.ToString()},codigo {item.Codigo}>>. O tamanho dessa mensagem é de: {fileDetails.Format} que é superior ao permitido ( 2MB ) ";
                             filaIntegracaoService.ChangeStatusError(new long[] { item.FilaIntegracaoId }, Status.Error, mensagem);

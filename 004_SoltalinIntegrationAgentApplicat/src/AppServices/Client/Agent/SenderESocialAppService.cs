@@ -28,6 +28,11 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
         {
         }
 
+        public override bool Run()
+        {
+            return Execute(filaIntegracaoService.GetPagesForIntegrationESocial);
+        }
+
         protected override void SendItem(int page, PagesForIntegration pagesForIntegration)
         {
             logger.Debug(Name, $"Buscando item da pagina {page + 1} para envio");

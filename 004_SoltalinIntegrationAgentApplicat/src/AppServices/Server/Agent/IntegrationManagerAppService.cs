@@ -166,10 +166,10 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
         private AgentEnumServer GetAgentType(FilaIntegracaoManager filaIntegracao)
         {
             if (filaIntegracao.CadastroId == Domain.ValueObjects.Enum.Cadastro.Usuario)
-                return AgentEnumServer.IntegrationProcessorUsuario;
+                return AgentEnumServer.IntegrationAgentUsuario;
             else if (filaIntegracao.CadastroId == Domain.ValueObjects.Enum.Cadastro.EmpresaLicenciada)
-                return AgentEnumServer.IntegrationProcessorEmpresaLicenciada;
-            return AgentEnumServer.IntegrationProcessor;
+                return AgentEnumServer.IntegrationAgent;
+            return AgentEnumServer.IntegrationAgent;
         }
 
         private bool CheckIsProcessed(FilaIntegracaoManager filaIntegracaoManager)

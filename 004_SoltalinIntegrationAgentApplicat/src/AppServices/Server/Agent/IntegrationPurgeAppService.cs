@@ -1,4 +1,3 @@
-using Soltalin.Integration.Agent.Application.AppServices.Server.Common;
 using Soltalin.Integration.Agent.Application.Interfaces.Server.Agent;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Common;
@@ -18,7 +17,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
 
         public override AgentEnumServer Agent
         {
-            get { return AgentEnumServer.IntegrationPurge; }
+            get { return AgentEnumServer.IntegrationPurgeAgent; }
         }
 
         /// <summary>

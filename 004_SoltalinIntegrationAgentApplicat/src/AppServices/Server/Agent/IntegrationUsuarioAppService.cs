@@ -1,4 +1,3 @@
-using Soltalin.Integration.Agent.Application.AppServices.Server.Common;
 using Soltalin.Integration.Agent.Application.Interfaces.Server.Agent;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Common;
@@ -31,7 +30,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
         {
             // This value is the only thing that sets this service apart from the other agent
             // services, which share the same base and constructor.
-            get { return AgentEnumServer.IntegrationUsuario; }
+            get { return AgentEnumServer.IntegrationAgentUsuario; }
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
 using Soltalin.Integration.Agent.Domain.Entities.Integracao;
-using Soltalin.Integration.Agent.Domain.Extensions;
 using Soltalin.Integration.Agent.Domain.Interfaces.Repository.Integracao.Server;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Integracao.Server;
 using Soltalin.Integration.Agent.Domain.ValueObjects;

@@ -1,0 +1,4 @@
+namespace Soltalin.Integration.Agent.Application.Interfaces.Client.Agent
+{
+    public interface ISenderAppService : IClientAppService { }
+}

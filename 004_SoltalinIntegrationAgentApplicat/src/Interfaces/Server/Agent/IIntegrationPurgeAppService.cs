@@ -1,0 +1,4 @@
+namespace Soltalin.Integration.Agent.Application.Interfaces.Server.Agent
+{
+    public interface IIntegrationPurgeAppService : IServerAppService { }
+}
