@@ -62,7 +62,11 @@ namespace Soltalin.Integration.Server.StandIn
             {
                 while (_listener.IsListening)
                 {
-                    try { ThreadPool.QueueUserWorkItem(_ => Handle(_listener.GetContext())); }
+                    try
+                    {
+                        var context = _listener.GetContext();
+                        ThreadPool.QueueUserWorkItem(_ => Handle(context));
+                    }
                     catch (Exception) when (!_listener.IsListening) { }
                 }
             }) { IsBackground = true }.Start();
