@@ -70,7 +70,9 @@ namespace Soltalin.Integration.Agent.Tests
             Database.Reset();
             for (int i = 0; i < 101; i++) Database.AddRow(14, i.ToString("000000"), 0);
             Database.AddRow(20, "esocial", 1);
-            Database.Execute("INSERT INTO FilaIntegracao (CadastroId, Codigo, Status, DataAtualizacao) VALUES (14, 'velho', 4, datetime('now', 'localtime', '-40 day'))");
+            Database.Execute(@"INSERT INTO FilaIntegracao (CadastroId, Codigo, Status, DataAtualizacao) VALUES
+                (14, 'velho', 4, datetime('now', 'localtime', '-40 day')), (14, 'velho', 5, datetime('now', 'localtime', '-6 day')),
+                (14, 'recente', 3, datetime('now', 'localtime', '-10 day')), (14, 'recente', 5, datetime('now', 'localtime', '-2 day'))");
             var purge = new CountRepository { Hour = (DateTime.Now.Hour + 1) % 24 };
             var service = new FilaIntegracaoService(new FilaIntegracaoRepository(), new ConfiguracoesCodigosRepository(), purge, new ListLogger());
 
@@ -81,11 +83,11 @@ namespace Soltalin.Integration.Agent.Tests
             Assert.Equal(0, service.GetAllItemsToMonitor().Pages);
 
             service.Purge();
-            Assert.Single(Database.Query("SELECT 1 FROM FilaIntegracao WHERE Codigo = 'velho'"));
+            Assert.Equal(2, Database.Query("SELECT 1 FROM FilaIntegracao WHERE Codigo = 'velho'").Count);
             purge.Hour = DateTime.Now.Hour;
             service.Purge();
             Assert.Empty(Database.Query("SELECT 1 FROM FilaIntegracao WHERE Codigo = 'velho'"));
-            Assert.Equal(102, Database.Query("SELECT 1 FROM FilaIntegracao").Count);
+            Assert.Equal(2, Database.Query("SELECT 1 FROM FilaIntegracao WHERE Codigo = 'recente'").Count);
         }
     }
 }

@@ -69,7 +69,7 @@ namespace Soltalin.Integration.Agent.Tests
                 connection.Open();
                 using (var reader = command.ExecuteReader())
                 {
-                    while (reader.Read()) rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i)).ToArray());
+                    while (reader.Read()) rows.Add(Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? null : reader.GetValue(i) is long l ? (int)l : reader.GetValue(i)).ToArray());
                 }
             }
             return rows;
