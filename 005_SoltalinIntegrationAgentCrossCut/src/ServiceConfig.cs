@@ -1,6 +1,6 @@
 using System;
-using System.ComponentModel;
 using System.Configuration;
+using System.Globalization;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Config.ProcessorTime;
 
 namespace Soltalin.Integration.Agent.CrossCutting.IoC
@@ -67,7 +67,7 @@ namespace Soltalin.Integration.Agent.CrossCutting.IoC
 
             try
             {
-                return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(value.Trim());
+                return (T)System.Convert.ChangeType(value.Trim(), typeof(T), CultureInfo.InvariantCulture);
             }
             catch (Exception ex) when (ex.CanHandle())
             {

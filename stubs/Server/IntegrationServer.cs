@@ -1,5 +1,6 @@
-// Stand-in for the integration web server: one HttpListener on the client's ServerEndPoint serving
-// the paths its config names (envio, monitoramento, modulos), working from what it receives.
+// Stand-in for the integration web server, the eSocial API and its token server: one HttpListener on
+// the client's ServerEndPoint serving the paths its config names (envio, monitoramento, modulos, the
+// eSocial envio and monitoramento, the token endpoint), working from what it receives.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,7 +19,7 @@ using Soltalin.Integration.Agent.Domain.ValueObjects.Enum;
 
 namespace Soltalin.Integration.Server.StandIn
 {
-    public class IntegrationServer : IDisposable
+    public partial class IntegrationServer : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, Func<HttpListenerContext, string, object>> _routes = new Dictionary<string, Func<HttpListenerContext, string, object>>(StringComparer.OrdinalIgnoreCase);
@@ -32,6 +33,9 @@ namespace Soltalin.Integration.Server.StandIn
             Route("ServerPath", Envio);
             Route("MonitorStatus", Monitoramento);
             Route("Modules", Modulos);
+            Route("IdentityTokenEndPoint", Token);
+            Route("ServerPathESocial", ESocialEnvio);
+            Route("ServerPathMonitorESocial", ESocialMonitoramento);
         }
 
         public static void Main(string[] args)
@@ -52,6 +56,7 @@ namespace Soltalin.Integration.Server.StandIn
         private void Route(string setting, Func<HttpListenerContext, string, object> handler)
         {
             var path = ConfigurationManager.AppSettings[setting];
+            if (Uri.TryCreate(path, UriKind.Absolute, out var uri)) path = uri.AbsolutePath;
             if (!string.IsNullOrEmpty(path)) _routes["/" + path.Trim('/')] = handler;
         }
 
