@@ -4,7 +4,7 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build -nologo -v q Soltalin.Integration.Agent.slnx || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-mono "$runner" tests/bin/Debug/net48/Soltalin.Integration.Agent.Tests.dll -noshadow | tee /tmp/xunit.$$.log
+./azurite.sh mono "$runner" tests/bin/Debug/net48/Soltalin.Integration.Agent.Tests.dll -noshadow | tee /tmp/xunit.$$.log
 status=${PIPESTATUS[0]}
 summary=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' /tmp/xunit.$$.log | tail -1)
 rm -f /tmp/xunit.$$.log
