@@ -20,8 +20,10 @@ namespace Telvorix.Plugins.Examples
             {
                 case "AlteracaoCadastral":
                     return Executar(new PluginAlteracaoCadastral.Importador(), args);
+                case "VariaveisMensais":
+                    return Executar(new PluginVariaveisMensais.Importador(), args);
                 default:
-                    Console.WriteLine("Uso: PluginHostExample.exe AlteracaoCadastral request.json [NOME=valor ...]");
+                    Console.WriteLine("Uso: PluginHostExample.exe AlteracaoCadastral|VariaveisMensais request.json [NOME=valor ...]");
                     return 64;
             }
         }
