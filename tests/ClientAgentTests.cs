@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Soltalin.Integration.Agent.Application.AppServices.Client.Agent;
 using Soltalin.Integration.Agent.Application.AppServices.Client.Agent.Monitor;
 using Soltalin.Integration.Agent.Client;
@@ -31,12 +30,7 @@ namespace Soltalin.Integration.Agent.Tests
             ConfigEmpresaLicenciada.EmpresaLicenciadaCodigoCol = null;
         }
 
-        private AgentBase Agent(string name)
-        {
-            var service = new IntegrationAgentService(logger);
-            var agents = (Dictionary<string, AgentBase>)typeof(IntegrationAgentService).GetField("_agents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
-            return agents[name];
-        }
+        private AgentBase Agent(string name) => Service.Agents(new IntegrationAgentService(logger))[name];
 
         private static object[] Row(string codigo) => Database.Query($"SELECT Status, Retorno, TransacaoUid FROM FilaIntegracao WHERE Codigo = '{codigo}'").Single();
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Newtonsoft.Json;
 using Soltalin.Integration.Agent.Application.AppServices.Client.Agent;
 using Soltalin.Integration.Agent.Client;
@@ -34,8 +33,7 @@ namespace Soltalin.Integration.Agent.Tests
             service = new IntegrationAgentService(logger);
         }
 
-        private bool Process(string agent) => ((Dictionary<string, AgentBase>)typeof(IntegrationAgentService)
-            .GetField("_agents", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service))[agent].Process();
+        private bool Process(string agent) => Service.Agents(service)[agent].Process();
 
         private static void AddEvent(string codigo, string idExterno, string usuarioId, string conteudo = "<evtAdmissao/>")
         {

@@ -85,6 +85,15 @@ namespace Soltalin.Integration.Agent.Tests
         }
     }
 
+    public static class Service
+    {
+        /// <summary>
+        /// The agents IntegrationAgentService built, by name.
+        /// </summary>
+        public static Dictionary<string, AgentBase> Agents(Client.IntegrationAgentService service) =>
+            (Dictionary<string, AgentBase>)typeof(Client.IntegrationAgentService).GetField("_agents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(service);
+    }
+
     /// <summary>
     /// The integration server stand-in on the configured ServerEndPoint, started once for all tests.
     /// </summary>
