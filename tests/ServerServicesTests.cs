@@ -30,9 +30,10 @@ namespace Soltalin.Integration.Agent.Tests
         private readonly ProcessamentoIntegracaoRepositoryEmMemoria processamento = new ProcessamentoIntegracaoRepositoryEmMemoria();
         private readonly QueueMessageService queue;
 
+        static ServerServicesTests() => Program.ConfigurarHttp();
+
         public ServerServicesTests()
         {
-            Program.ConfigurarHttp();
             var client = CloudStorageAccount.Parse(ConfigurationManager.AppSettings["StorageConnectionString"]).CreateCloudQueueClient();
             foreach (var existing in client.ListQueues(ConfigurationManager.AppSettings["StorageQueuePrefix"])) existing.Clear();
             queue = new QueueMessageService();
@@ -46,11 +47,6 @@ namespace Soltalin.Integration.Agent.Tests
             var item = new FilaIntegracao { FilaIntegracaoId = id, CadastroId = cadastro, Codigo = codigo, EmpresaLicenciadaCodigoCol = col, Status = Status.Sent, TipoMensagem = tipo, Mensagem = Encoding.UTF8.GetBytes(mensagem), Prioridade = prioridade, ChavePrioridade = chave };
             repositorio.Add(item);
             return item;
-        }
-
-        private static void Wait(Func<bool> done, int seconds)
-        {
-            for (var end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end;) Thread.Sleep(200);
         }
 
         [Fact]
@@ -118,16 +114,16 @@ namespace Soltalin.Integration.Agent.Tests
             Assert.Equal(12L, queue.Receive<long>(AgentEnumServer.IntegrationAgentUsuario));
             Assert.Equal(2, queue.Count(AgentEnumServer.IntegrationManagerAwait));
 
-            Wait(() => repositorio.Verificados.Count(id => id == 11) >= 2, 60);
+            Program.Wait(() => repositorio.Verificados.Count(id => id == 11) >= 2, 60);
             repositorio.Success(10);
             Assert.Equal(11L, queue.Receive<long>(AgentEnumServer.IntegrationAgent));
-            Wait(() => repositorio.Itens[14].Status == Status.Erro, 60);
+            Program.Wait(() => repositorio.Itens[14].Status == Status.Erro, 60);
             Assert.Equal("Não foi possível integrar uma ou mais dependências.", repositorio.Itens[14].Retorno);
 
             var sql = Add(15, Cadastro.Funcionarios, "000015", prioridade: 1, chave: "W");
             manager.LogException(new Exception("falhou", Deadlock()), Manager(sql));
             Assert.Equal(Status.Sent, sql.Status);
-            Wait(() => repositorio.Verificados.Contains(15), 90);
+            Program.Wait(() => repositorio.Verificados.Contains(15), 90);
             Assert.Contains(15L, repositorio.Verificados);
             Assert.True(logger.Has("ERROR", "Codigo - 15. A transação entrou em deadlock"));
 
@@ -147,7 +143,7 @@ namespace Soltalin.Integration.Agent.Tests
                 teste.Add(2, Cadastro.Funcionarios, "000002").Status = Status.Erro;
                 teste.Add(3, Cadastro.Funcionarios, "000003");
                 new Thread(() => new IntegrationPurgeAppService(teste.queue, teste.Fila(), teste.Processo(), teste.logger).Run()) { IsBackground = true }.Start();
-                Wait(() => teste.repositorio.Itens.Count < 3, 30);
+                Program.Wait(() => teste.repositorio.Itens.Count < 3, 30);
                 return teste.repositorio.Itens.Keys.ToArray();
             }
         }

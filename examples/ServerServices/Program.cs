@@ -41,7 +41,7 @@ namespace Soltalin.Integration.Agent.Examples
             }
         }
 
-        private static void Wait(Func<bool> done, int seconds = 120)
+        public static void Wait(Func<bool> done, int seconds = 120)
         {
             for (var end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end;) Thread.Sleep(500);
         }
