@@ -22,7 +22,7 @@ namespace Soltalin.Integration.Agent.Examples
     {
         private static readonly FilaIntegracaoRepositoryEmMemoria Repositorio = new FilaIntegracaoRepositoryEmMemoria();
         private static readonly ProcessamentoIntegracaoRepositoryEmMemoria Processamento = new ProcessamentoIntegracaoRepositoryEmMemoria();
-        private static readonly Logger Logger = new Logger();
+        private static Logger Logger;
 
         private static FilaIntegracaoService Fila() => new FilaIntegracaoService(Repositorio, new EntidadeServiceExemplo(), Logger);
         private static ProcessamentoIntegracaoService Processo() => new ProcessamentoIntegracaoService(Processamento);
@@ -65,6 +65,7 @@ namespace Soltalin.Integration.Agent.Examples
             var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
             config.AppSettings.Settings["TimeForDailyPurge"].Value = DateTime.Now.Hour.ToString();
             config.Save();
+            Logger = new Logger();
 
             ConfigurarHttp();
             var queue = new QueueMessageService();
