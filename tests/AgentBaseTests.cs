@@ -50,18 +50,23 @@ namespace Soltalin.Integration.Agent.Tests
         }
 
         [Fact]
-        public void MainLoop_ends_within_the_polling_wait_once_KeepLooping_is_cleared()
+        public void MainLoop_ends_within_the_polling_wait_once_KeepLooping_is_cleared_or_the_agent_disposed()
         {
-            var started = new ManualResetEventSlim();
-            var agent = new Agent(call => { started.Set(); return true; }, new ListLogger()) { KeepLooping = true, PollingInterval = 60000 };
-            var thread = new Thread(agent.MainLoop);
-            thread.Start();
+            foreach (var parar in new Action<Agent>[] { a => a.KeepLooping = false, a => a.Dispose() })
+            {
+                var started = new ManualResetEventSlim();
+                var agent = new Agent(call => { started.Set(); return true; }, new ListLogger()) { KeepLooping = true, PollingInterval = 60000 };
+                Exception erro = null;
+                var thread = new Thread(() => { try { agent.MainLoop(); } catch (Exception ex) { erro = ex; } });
+                thread.Start();
 
-            Assert.True(started.Wait(5000));
-            agent.KeepLooping = false;
+                Assert.True(started.Wait(5000));
+                parar(agent);
 
-            Assert.True(thread.Join(1000));
-            Assert.Equal(1, agent.Calls);
+                Assert.True(thread.Join(1000));
+                Assert.Null(erro);
+                Assert.Equal(1, agent.Calls);
+            }
         }
     }
 }

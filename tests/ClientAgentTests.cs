@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Soltalin.Integration.Agent.Application.AppServices.Client.Agent;
 using Soltalin.Integration.Agent.Application.AppServices.Client.Agent.Monitor;
 using Soltalin.Integration.Agent.Client;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.Domain.Interfaces.Repository.Integracao.Client;
+using Soltalin.Integration.Agent.Domain.Interfaces.Services.Common;
 using Soltalin.Integration.Agent.Domain.Services.Common;
 using Soltalin.Integration.Agent.Domain.Services.Integracao.Client;
 using Soltalin.Integration.Agent.Domain.ValueObjects;
@@ -39,7 +42,9 @@ namespace Soltalin.Integration.Agent.Tests
         {
             var service = new IntegrationAgentService(logger);
 
+            var inicio = DateTime.Now;
             service.OnStartInteractive(new string[0]);
+            Assert.True(DateTime.Now - inicio < TimeSpan.FromSeconds(5), "OnStart must not wait for the later agents");
             service.OnStopInteractive();
 
             Assert.True(logger.Has("DEBUG", "6 worker threads iniciadas"));
@@ -82,6 +87,47 @@ namespace Soltalin.Integration.Agent.Tests
             Assert.Equal(new object[] { 2, "Integrado com sucesso." }, Row("000045").Take(2));
             Assert.Equal(new object[] { 3, "Transação desconhecida pelo servidor." }, Row("000050").Take(2));
             Assert.Equal(new object[] { true, true, false }, Database.Query("SELECT IntegradoPortal FROM ConfiguracoesCodigos ORDER BY rowid").Select(r => r[0]));
+        }
+
+        /// <summary>
+        /// The integration server, but the first post that holds the given transaction fails, and
+        /// answers only once the batch before it has been stored.
+        /// </summary>
+        private class LoteFalha : IHttpClientService
+        {
+            private readonly IHttpClientService servidor;
+            private readonly Guid falha;
+            private int falhou;
+
+            public LoteFalha(IHttpClientService servidor, Guid falha)
+            {
+                this.servidor = servidor;
+                this.falha = falha;
+            }
+
+            public Task<Result<TRequest>> PostAsJsonAsync<TResponse, TRequest>(TResponse json)
+            {
+                if (!((IEnumerable<Guid>)json).Contains(falha) || Interlocked.Exchange(ref falhou, 1) == 1) return servidor.PostAsJsonAsync<TResponse, TRequest>(json);
+                SpinWait.SpinUntil(() => Database.Query("SELECT 1 FROM FilaIntegracao WHERE Retorno IS NOT NULL").Count >= 10, 5000);
+                return Task.FromResult(new Result<TRequest>("Falha no lote.") { StatusCode = null });
+            }
+
+            public Task<Result> PostAsJsonAsync<TResponse>(TResponse json) => throw new NotImplementedException();
+            public Task<Result<RequestResult>> PostAsJsonESocialAsync<TResponse>(TResponse json) => throw new NotImplementedException();
+            public Task<Result<RequestResult<TRequest>>> PostAsJsonESocialAsync<TResponse, TRequest>(TResponse json) => throw new NotImplementedException();
+        }
+
+        [Fact]
+        public void Monitor_goes_through_every_page_and_a_failed_batch_marks_only_its_own_rows()
+        {
+            var transacoes = Enumerable.Range(1, 45).Select(_ => Guid.NewGuid()).ToArray();
+            for (int i = 0; i < 45; i++) Database.Execute("INSERT INTO FilaIntegracao (ProEmpId, CadastroId, Codigo, Status, TransacaoUid) VALUES (1, 14, ?, 1, ?)", (i + 1).ToString("000000"), transacoes[i].ToString());
+            var servidor = new HttpClientService(new HttpClientRepository(logger) { Config = new ConfigHttp { ServerEndPoint = ServiceConfig.ServerEndPoint, ServerPath = ServiceConfig.MonitorStatus, ServiceName = "monitoramento" } });
+            var monitor = new MonitorAppService(new FilaIntegracaoService(new FilaIntegracaoRepository(), new ConfiguracoesCodigosRepository(), new ConfigPurgeRepository(), logger), new LoteFalha(servidor, transacoes[10]), logger);
+
+            monitor.Run();
+
+            Assert.All(Database.Query("SELECT Status, Retorno FROM FilaIntegracao"), row => Assert.Equal(new object[] { 3, "Transação desconhecida pelo servidor." }, row));
         }
 
         [Fact]

@@ -85,6 +85,9 @@ namespace Telvorix.Plugins.Tests
             Assert.StartsWith("Eventos inconsistentes. \nFuncionário: 000045 Evento: 1 / Quantidade: 8.61", erro);
             Assert.DoesNotContain("Evento: 50", erro);
             Assert.DoesNotContain("Evento: 100", erro);
+
+            var ultimoSemRotina = Solicitacao("0001", Funcionario("000045", "", null, ("1", 8.61)), Funcionario("000046", "", null, ("100", 1)));
+            Assert.StartsWith("Eventos inconsistentes. \nFuncionário: 000045 Evento: 1 / Quantidade: 8.61", importador.Validar(ultimoSemRotina).Erros.Single());
         }
 
         [Fact]
@@ -95,7 +98,7 @@ namespace Telvorix.Plugins.Tests
                 Funcionario("000045", "000000001", null, ("1", 8.30), ("2", 7.45), ("100", 250.75)),
                 Funcionario("000046", "000000001", "C01", ("50", 2.15)),
                 Funcionario("000046", "000000002", null, ("1", 1.00)),
-                Funcionario("000048", "000000001", null, ("1", 2.00)));
+                Funcionario("000048", "000000001", null, ("1", 2.00), ("50", 1000.30)));
 
             Assert.Empty(importador.Validar(dados).Erros);
             importador.Importar(dados);
@@ -109,6 +112,7 @@ namespace Telvorix.Plugins.Tests
                 Registro("000045", "100", "000000001", "250.75"),
                 Registro("000046", "001", "000000002", "1.00", null, "1"),
                 Registro("000048", "001", "000000001", "2.00", null, "1"),
+                Registro("000048", "050", "000000001", "1000.50", null, "1"),
             }), JsonConvert.SerializeObject(Lidos()));
             Assert.False((bool)ConexaoBtr.ProMdGps.Vmmaaaa.Complementos.ArquivoAberto);
             Assert.False((bool)ConexaoBtr.ProMdGps.Funcionario.Complementos.ArquivoAberto);

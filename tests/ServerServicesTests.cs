@@ -6,10 +6,12 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Microsoft.WindowsAzure.Storage;
 using Soltalin.Integration.Agent.Application.AppServices.Server.Agent;
 using Soltalin.Integration.Agent.Domain.Entities.Integracao;
+using Soltalin.Integration.Agent.Domain.Interfaces.Repository.Integracao.Server;
 using Soltalin.Integration.Agent.Domain.Services.Common;
 using Soltalin.Integration.Agent.Domain.Services.Integracao.Server;
 using Soltalin.Integration.Agent.Domain.ValueObjects;
@@ -25,8 +27,22 @@ namespace Soltalin.Integration.Agent.Tests
     /// </summary>
     public class ServerServicesTests
     {
+        /// <summary>
+        /// The in-memory repository, whose database can be made unreachable.
+        /// </summary>
+        private class RepositorioForaDoAr : FilaIntegracaoRepositoryEmMemoria, IFilaIntegracaoRepository
+        {
+            public bool ForaDoAr;
+            public new bool CheckIsProcessed(FilaIntegracaoManager item) => ForaDoAr ? throw new InvalidOperationException("banco fora do ar") : base.CheckIsProcessed(item);
+            public new void Error(long filaIntegracaoId, string retorno)
+            {
+                if (ForaDoAr) throw new InvalidOperationException("banco fora do ar");
+                base.Error(filaIntegracaoId, retorno);
+            }
+        }
+
         private readonly ListLogger logger = new ListLogger();
-        private readonly FilaIntegracaoRepositoryEmMemoria repositorio = new FilaIntegracaoRepositoryEmMemoria();
+        private readonly RepositorioForaDoAr repositorio = new RepositorioForaDoAr();
         private readonly ProcessamentoIntegracaoRepositoryEmMemoria processamento = new ProcessamentoIntegracaoRepositoryEmMemoria();
         private readonly QueueMessageService queue;
 
@@ -129,6 +145,15 @@ namespace Soltalin.Integration.Agent.Tests
 
             manager.LogException(new InvalidOperationException("falhou"), Manager(Add(16, Cadastro.Cargo, "000016")));
             Assert.Equal("Ocorreu um erro imprevisto (b3dd8091): 16, falhou", repositorio.Itens[16].Retorno);
+
+            repositorio.ForaDoAr = true;
+            queue.Send(Manager(Add(17, Cadastro.Funcionarios, "000017", prioridade: 1, chave: "V")), AgentEnumServer.IntegrationManagerAwait);
+            Program.Wait(() => logger.Has("DEBUG", "#17 limbo 'Run()'"), 90);
+            Assert.True(logger.Has("DEBUG", "#17 limbo 'Run()'"));
+            repositorio.ForaDoAr = false;
+            queue.Send(Manager(Add(18, Cadastro.Funcionarios, "000018", prioridade: 1, chave: "V")), AgentEnumServer.IntegrationManagerAwait);
+            Program.Wait(() => repositorio.Verificados.Contains(18), 60);
+            Assert.Contains(18L, repositorio.Verificados);
         }
 
         /// <summary>
@@ -182,14 +207,17 @@ namespace Soltalin.Integration.Agent.Tests
         }
 
         [Fact]
-        public void Receive_on_an_empty_queue_times_out_and_Run_logs_it()
+        public void Receive_on_an_empty_queue_times_out_and_Run_logs_it_and_executes_nothing()
         {
             var integracao = new IntegrationAppService(queue, Fila(), Processo(), logger) { Name = "Integration" };
 
-            Assert.True(integracao.RunAsync().Result);
+            var sincrono = Task.Run(() => integracao.Run());
+            Assert.False(integracao.RunAsync().Result);
+            Assert.False(sincrono.Result);
 
             Assert.True(logger.Has("DEBUG", "Integration: Nenhum item obtido da queue."));
-            Assert.True(logger.Has("WARN", "FilaIntegracaoId 0 não encontrado"));
+            Assert.False(logger.Has("WARN", "FilaIntegracaoId 0 não encontrado"));
+            Assert.Null(processamento.UltimoProcessamento);
         }
     }
 }

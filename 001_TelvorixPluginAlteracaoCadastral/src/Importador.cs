@@ -50,9 +50,11 @@ namespace Telvorix.PluginAlteracaoCadastral
             CriarDadosXml(alteracaoFuncionario, Path.Combine(caminhoArquivoSaida, nomeArquivo));
 
             ProcessStartInfo psi = new ProcessStartInfo(caminhoExecDLL, parametros);
-            Process proc = new Process { StartInfo = psi };
-            proc.Start();
-            proc.WaitForExit();
+            using (Process proc = new Process { StartInfo = psi })
+            {
+                proc.Start();
+                proc.WaitForExit();
+            }
             // No result file is treated as a user cancellation rather than a failure.
             if (File.Exists(Path.Combine(caminhoArquivoSaida, arquivoSaida)))
             {
@@ -61,10 +63,9 @@ namespace Telvorix.PluginAlteracaoCadastral
                 {
                     linha = sr.ReadLine();
                 }
-                // Success requires the employee code to appear on the first line. An empty result
-                // file makes linha null, and Contains then throws. The working folder is kept on
-                // failure.
-                if (linha.Contains(dados.EmpresaContribuinteFuncionarioCodigo))
+                // Success requires the employee code to appear on the first line; an empty result
+                // file is a failure. The working folder is kept on failure.
+                if (linha != null && linha.Contains(dados.EmpresaContribuinteFuncionarioCodigo))
                 {
                     Directory.Delete(caminhoArquivoSaida, true);
                     return;

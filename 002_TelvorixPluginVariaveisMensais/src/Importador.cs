@@ -110,20 +110,19 @@ namespace Telvorix.PluginVariaveisMensais
                                     stringEventos.AppendLine(string.Format("Evento: {0} / Quantidade: {1}", dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoCodigo, dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoValor));
                                     registrosinconsistente++;
                                 }
-
-                                // This runs only while processing the last employee. Once an
-                                // inconsistency has been recorded, it discards every earlier
-                                // message (blank codes, unknown employees) and reports only the
-                                // inconsistent events.
-                                if ((dados.SolicitacaoFuncionarios.Count() == registros) && (stringEventos.Length > 1))
-                                {
-                                    resultado.Clear();
-                                    resultado.Add("Eventos inconsistentes. \n" + stringEventos);
-                                }
                             }
                         }
                     }
                 }
+            }
+
+            // Runs once every employee has been checked. Once an inconsistency has been recorded,
+            // it discards every other message (blank codes, unknown employees) and reports only
+            // the inconsistent events.
+            if ((dados.SolicitacaoFuncionarios.Count() == registros) && (stringEventos.Length > 1))
+            {
+                resultado.Clear();
+                resultado.Add("Eventos inconsistentes. \n" + stringEventos);
             }
             return new SolicitacaoImportacaoPluginValidacaoResultado(resultado);
         }

@@ -74,6 +74,7 @@ namespace Telvorix.PluginVariaveisMensais
                 // and the registered-division lookup is skipped.
                 count = dados.SolicitacaoFuncionarios.Where(f => f.EmpresaContribuinteFuncionarioCodigo.Equals(dados.SolicitacaoFuncionarios[i].EmpresaContribuinteFuncionarioCodigo)).Count();
                 minhaDivisao = null;
+                divTemp = string.Empty;
                 if (count < 2)
                 {
                     minhaDivisao = RetornarDivisaoRhCadastroFuncionario(dados.EmpresaContribuinteCodigo, dados.SolicitacaoFuncionarios[i].EmpresaContribuinteFuncionarioCodigo);
@@ -99,10 +100,11 @@ namespace Telvorix.PluginVariaveisMensais
 
                     Telvorix.Gps.Eventos.ConversaoHoras.Conversao conversao = new Gps.Eventos.ConversaoHoras.Conversao();
                     Telvorix.Gps.Eventos.ConversaoHoras.Model.DadosRetorno resultado = new Gps.Eventos.ConversaoHoras.Model.DadosRetorno();
-                    // The conversion receives the value with two decimals and a dot separator,
-                    // e.g. 8,5 becomes "8,50" and then "8.50". It reads the event code from the
-                    // current record, which is the stored code when the record already existed.
-                    resultado = conversao.obterDados(ConexaoBtr.ProMdGps.Vmmaaaa.EventoCodigo, dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoValor.ToString("N2").Replace(',', '.'), Instancia.DirG);
+                    // The conversion receives the value with two decimals, a dot separator and no
+                    // group separators, e.g. 8,5 becomes "8,50" and then "8.50". It reads the
+                    // event code from the current record, which is the stored code when the
+                    // record already existed.
+                    resultado = conversao.obterDados(ConexaoBtr.ProMdGps.Vmmaaaa.EventoCodigo, dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoValor.ToString("F2").Replace(',', '.'), Instancia.DirG);
                     // Event "002" and events without a centesimal conversion keep the requested
                     // value as sent.
                     if (resultado.ValorCentesimal == null || ConexaoBtr.ProMdGps.Vmmaaaa.EventoCodigo == "002")
@@ -114,8 +116,8 @@ namespace Telvorix.PluginVariaveisMensais
                     {
                         ConexaoBtr.ProMdGps.Vmmaaaa.ValoresHorasPercentuais = resultado.ValorCentesimal.ToString().Replace(',', '.');
                     }
-                    // If the registered division was not found, divTemp keeps the value from the
-                    // previous event, or stays empty on the first one.
+                    // If the registered division was not found, divTemp stays empty for this
+                    // employee.
                     if (count > 1)
                     {
                         divTemp = "1";

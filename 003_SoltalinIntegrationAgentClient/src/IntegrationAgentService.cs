@@ -235,7 +235,13 @@ namespace Soltalin.Integration.Agent.Client
 
             foreach (var kp in _agents)
             {
-                var thread = new Thread(kp.Value.MainLoop) { IsBackground = true, Name = kp.Value.Name };
+                // The thread first waits the delay OnStart hands to Start, in 100 ms slices so that
+                // a stop ends the wait, and then runs the agent's loop.
+                var thread = new Thread(atraso =>
+                {
+                    for (int elapsed = 0; elapsed < (int)atraso && kp.Value.KeepLooping; elapsed += 100) Thread.Sleep(100);
+                    kp.Value.MainLoop();
+                }) { IsBackground = true, Name = kp.Value.Name };
                 kp.Value.KeepLooping = true;
 
                 // The agent's own interval wins when it is set, for example 30 seconds gives 30000
@@ -246,15 +252,17 @@ namespace Soltalin.Integration.Agent.Client
             }
 
             var isfirstAgent = true;
+            var espera = 0;
 
             Logger.Debug(CLASS_NAME, "Iniciando Threads...");
             foreach (var kp in _workerThreads)
             {
                 if (isfirstAgent == false)
                 {
-                    // Threads start 10 seconds apart, so with five agents the last one begins
-                    // about 40 seconds after the first, and OnStart blocks for that whole time.
-                    Thread.Sleep(10000);
+                    // Agents begin 10 seconds apart, so with six agents the last one begins about
+                    // 50 seconds after the first; each thread waits its own turn, so OnStart does
+                    // not block for that time.
+                    espera += 10000;
                 }
                 else
                 {
@@ -262,7 +270,7 @@ namespace Soltalin.Integration.Agent.Client
                 }
 
                 Logger.Debug(CLASS_NAME, string.Format("{0} iniciada.", kp.Value.Name));
-                kp.Value.Start();
+                kp.Value.Start(espera);
             }
 
             Logger.Debug(CLASS_NAME, string.Format("{0} worker threads iniciadas.", _workerThreads.Count));

@@ -23,29 +23,35 @@ namespace Soltalin.Integration.Agent.CrossCutting.IoC
         private bool _keepLooping;
         public bool KeepLooping
         {
+            // After Dispose, which may run on another thread while MainLoop reads this, the lock
+            // is gone and the flag, already false, is used as it is.
             get
             {
-                _locker.EnterReadLock();
+                var locker = _locker;
+                if (locker == null) { return _keepLooping; }
+                locker.EnterReadLock();
                 try
                 {
                     return _keepLooping;
                 }
                 finally
                 {
-                    _locker.ExitReadLock();
+                    locker.ExitReadLock();
                 }
             }
 
             set
             {
-                _locker.EnterWriteLock();
+                var locker = _locker;
+                if (locker == null) { _keepLooping = value; return; }
+                locker.EnterWriteLock();
                 try
                 {
                     _keepLooping = value;
                 }
                 finally
                 {
-                    _locker.ExitWriteLock();
+                    locker.ExitWriteLock();
                 }
             }
         }
@@ -164,12 +170,13 @@ namespace Soltalin.Integration.Agent.CrossCutting.IoC
             }
             // Must run before the lock is disposed, since the setter takes it.
             KeepLooping = false;
-            if (_locker == null)
+            var locker = _locker;
+            if (locker == null)
             {
                 return;
             }
-            _locker.Dispose();
             _locker = null;
+            locker.Dispose();
         }
 
     }

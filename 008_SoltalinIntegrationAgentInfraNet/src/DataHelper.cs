@@ -173,12 +173,12 @@ namespace Soltalin.Integration.Agent.Infra.Network
 
             var discoveryClient = new TokenClient(new HttpClient(), new TokenClientOptions { Address = Config.IdentityTokenEndPoint, ClientId = Config.ClientId, ClientSecret = Config.Secret });
             // Blocks on the async request with .Result, so the calling thread waits for the
-            // identity server; a faulted request surfaces as an AggregateException, not as an
-            // error Result.
+            // identity server; a request that gets no HTTP answer comes back as an error of type
+            // Exception, with its message in Error and no Json.
             var tokenResult = discoveryClient.RequestClientCredentialsTokenAsync(Config.Scope).Result;
             if (tokenResult.IsError)
             {
-                var erroInfo = new StringBuilder(tokenResult.ErrorType == ResponseErrorType.Http ? string.Format("\n\r\t=== FALHA ===\n\r\n\r{0} - {1}", tokenResult.HttpStatusCode, tokenResult.HttpErrorReason) : string.Format("\n\r\t=== FALHA ===\n\r\n\r{0}", tokenResult.Json.ToString()));
+                var erroInfo = new StringBuilder(tokenResult.ErrorType == ResponseErrorType.Http ? string.Format("\n\r\t=== FALHA ===\n\r\n\r{0} - {1}", tokenResult.HttpStatusCode, tokenResult.HttpErrorReason) : string.Format("\n\r\t=== FALHA ===\n\r\n\r{0}", tokenResult.Json?.ToString() ?? tokenResult.Error));
 
                 errorResult = new Result("Problemas na recuperação do Token: " + erroInfo.ToString());
                 return null;

@@ -109,7 +109,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
                 }
 
             }
-            catch (WebException ex)
+            catch (HttpRequestException ex)
             {
                 var error = $"Não foi possivel conectar-se ao servidor de integração, Nenhuma conexão pôde ser feita porque a máquina de destino as recusou";
 
@@ -243,7 +243,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
                         var watch = new Stopwatch();
                         watch.Start();
 
-                        logger.Debug(Name, $"Iniciando o envio do item as {DateTime.Now.ToString("dd/MM/yyyy hh:mm:ssss")}");
+                        logger.Debug(Name, $"Iniciando o envio do item as {DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss")}");
 
                         using (var response = await client.PostAsJsonAsync(Config.ServerPath, json))
                         {
@@ -265,7 +265,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
                             }
                             else
                             {
-                                var error = DataHelper.GetMessageReturned(response.StatusCode, "Integracao - monitoramento");
+                                var error = DataHelper.GetMessageReturned(response.StatusCode, Config.ServiceName);
                                 logger.Warning(Name, $"Servidor respondeu erro - Content: {content}");
                                 // Returning here skips the stop and the duration log, so only
                                 // successful sends report their elapsed time.
@@ -274,7 +274,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
 
                             watch.Stop();
 
-                            logger.Debug(Name, $"Fim do envio do item as {DateTime.Now.ToString("dd/MM/yyyy hh:mm:ssss")}: Tempo em segundos {watch.Elapsed.TotalSeconds}");
+                            logger.Debug(Name, $"Fim do envio do item as {DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss")}: Tempo em segundos {watch.Elapsed.TotalSeconds}");
 
                             return Result.Success(result);
 

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 
-namespace Telvorix.PluginAlteracaoCadastral.Enum
+namespace Telvorix.PluginAlteracaoCadastral.Enum.Outros
 {
     /// <summary>
     /// Numbering starts at 1, so default(CNHCategoria), which is 0, names no category.

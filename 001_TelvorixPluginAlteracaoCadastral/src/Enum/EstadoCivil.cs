@@ -1,4 +1,4 @@
-namespace Telvorix.PluginAlteracaoCadastral.Enum
+namespace Telvorix.PluginAlteracaoCadastral.Enum.Outros
 {
     /// <summary>
     /// Values are deliberately non-contiguous (1, 2, 8, 4, 6). Cast only stored codes, never a

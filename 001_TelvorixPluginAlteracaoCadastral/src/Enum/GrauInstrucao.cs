@@ -1,4 +1,4 @@
-namespace Telvorix.PluginAlteracaoCadastral.Enum
+namespace Telvorix.PluginAlteracaoCadastral.Enum.Outros
 {
     /// <summary>
     /// Members 1 to 9 are numbered implicitly. The last three are explicit and out of order, so

@@ -1,4 +1,4 @@
-namespace Telvorix.PluginAlteracaoCadastral.Enum
+namespace Telvorix.PluginAlteracaoCadastral.Enum.Outros
 {
     /// <summary>
     /// Codes are fixed and non-sequential; 9 means "not stated". The byte base rules out codes

@@ -1,4 +1,4 @@
-namespace Telvorix.PluginAlteracaoCadastral.Enum
+namespace Telvorix.PluginAlteracaoCadastral.Enum.Outros
 {
     /// <summary>
     /// Several members share a number (11, 21, 24, 99). Casting a stored code back yields just one

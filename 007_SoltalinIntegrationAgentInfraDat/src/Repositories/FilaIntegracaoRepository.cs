@@ -55,9 +55,9 @@ namespace Soltalin.Integration.Agent.Infra.DataClient.Repositories
         public IEnumerable<FilaIntegracao> GetItemsToIntegrate(int page)
         {
             // The inner TOP takes the first PagingConfig*(page+1) ids in ascending order. The
-            // middle TOP takes the last PagingConfigMonitor of those by reading them in descending
-            // order. The outer ORDER BY puts them back in ascending order. For example, with both
-            // sizes at 50 and page 2, the inner query takes 150 ids and the page holds ids 101 to
+            // middle TOP takes the last PagingConfig of those by reading them in descending
+            // order. The outer ORDER BY puts them back in ascending order. For example, with a
+            // size of 50 and page 2, the inner query takes 150 ids and the page holds ids 101 to
             // 150. NewId() gives each row a new TransacaoUid on every read. That value is not
             // stored until a ChangeStatusSuccess call writes it.
             return DataHelper.List<FilaIntegracao>(string.Format(@"Select F.FilaIntegracaoId,  F.ProEmpId, CodigoCol EmpresaLicenciadaCodigoCol, F.DataInclusao,F.DataAtualizacao, F.CadastroId,F.Codigo,F.Status,F.Acao,F.TipoMensagem,F.Mensagem,F.ProempV7, NewId() TransacaoUid {0}
@@ -83,13 +83,13 @@ FROM FilaIntegracao F INNER JOIN
 	ORDER BY filter.FilaIntegracaoId DESC) partion
 	) source
 	ON F.FilaIntegracaoId = source.FilaIntegracaoId
-    ORDER BY F.FilaIntegracaoId;", (Versao > 6 ? ",Prioridade,ChavePrioridade,Versao" : string.Empty), ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfig * (page + 1), 0, Convert.ToInt32(Cadastro.ESocial)));
+    ORDER BY F.FilaIntegracaoId;", (Versao > 6 ? ",Prioridade,ChavePrioridade,Versao" : string.Empty), ServiceConfig.PagingConfig, ServiceConfig.PagingConfig * (page + 1), 0, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         /// <summary>
-        /// Uses the same windowing as GetItemsToIntegrate. The difference is that it reads Status
-        /// 1, which is the value ChangeStatusSuccess(long, Guid) writes, and it returns only the
-        /// stored TransacaoUid.
+        /// Uses the same windowing as GetItemsToIntegrate, with pages of PagingConfigMonitor. The
+        /// difference is that it reads Status 1, which is the value ChangeStatusSuccess(long, Guid)
+        /// writes, and it returns only the stored TransacaoUid.
         /// </summary>
         public IEnumerable<Guid> GetItemsToMonitor(int page)
         {
@@ -116,7 +116,7 @@ FROM FilaIntegracao F INNER JOIN
 	ORDER BY filter.FilaIntegracaoId DESC) partion
 	) source
 	ON F.FilaIntegracaoId = source.FilaIntegracaoId
-    ORDER BY F.FilaIntegracaoId;", ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfig * (page + 1), 1, Convert.ToInt32(Cadastro.ESocial)));
+    ORDER BY F.FilaIntegracaoId;", ServiceConfig.PagingConfigMonitor, ServiceConfig.PagingConfigMonitor * (page + 1), 1, Convert.ToInt32(Cadastro.ESocial)));
         }
 
         public int GetAllItemsToMonitor()

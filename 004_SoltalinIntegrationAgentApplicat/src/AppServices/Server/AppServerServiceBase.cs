@@ -81,7 +81,8 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server
                 return false;
             }
             filaIntegracaoService.Name = Name;
-            // Stays 0 when Receive times out, so Execute is still started with id 0.
+            // When Receive times out no item was taken, so Execute is not started and Run reports
+            // false.
             long filaIntegracaoId = 0;
 
             try
@@ -95,6 +96,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server
             catch (TimeoutException ex)
             {
                 logger.Debug(Name, ex.Message, null);
+                return false;
             }
             // Fire-and-forget: Run returns before Execute finishes, so several items can be in
             // flight at once.
@@ -169,6 +171,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server
             catch (TimeoutException ex)
             {
                 logger.Debug(Name, ex.Message, null);
+                return false;
             }
             await Task.Run(() => Execute(filaIntegracaoId));
             return true;

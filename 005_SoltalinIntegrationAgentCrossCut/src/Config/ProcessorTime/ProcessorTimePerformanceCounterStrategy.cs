@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
 
 namespace Soltalin.Integration.Agent.CrossCutting.IoC.Config.ProcessorTime
@@ -28,6 +29,10 @@ namespace Soltalin.Integration.Agent.CrossCutting.IoC.Config.ProcessorTime
             try
             {
                 _performanceCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
+                // A new counter's first NextValue is always 0, so it is read once here and sampled
+                // again a second later.
+                _performanceCounter.NextValue();
+                Thread.Sleep(1000);
             }
             catch (Exception ex)
             {

@@ -24,12 +24,16 @@ namespace Soltalin.Integration.Agent.CrossCutting.IoC.Config.ProcessorTime
 
             try
             {
-                // A new searcher is built on every call; nothing is cached between reads.
-                var query =
+                // A new searcher is built on every call and disposed with its results; nothing is
+                // cached between reads.
+                using (var query =
                     new ManagementObjectSearcher(
-                        @"SELECT PercentProcessorTime FROM Win32_PerfFormattedData_PerfOS_Processor WHERE Name=""_Total""");
-                // First throws when the query yields no rows. The catch below turns that into 70.
-                valor = Convert.ToInt32(query.Get().Cast<ManagementObject>().First()["PercentProcessorTime"]);
+                        @"SELECT PercentProcessorTime FROM Win32_PerfFormattedData_PerfOS_Processor WHERE Name=""_Total"""))
+                using (var resultados = query.Get())
+                {
+                    // First throws when the query yields no rows. The catch below turns that into 70.
+                    valor = Convert.ToInt32(resultados.Cast<ManagementObject>().First()["PercentProcessorTime"]);
+                }
             }
             catch (Exception ex)
             {

@@ -49,9 +49,9 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
                         logger.Debug(Name, $"Atualizando item(s) enviados com erro(s)");
 
                         // All error messages are joined with commas into one text for the status
-                        // update.
+                        // update of this batch's items.
                         filaIntegracaoService.ChangeStatusError(
-                            entities,
+                            items,
                             result.StatusCode,
                             string.Join(",", result.ErrorMessages.Select(m => m.Message)));
                     }

@@ -44,7 +44,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
                 // Materialized once, since the batch is both counted and iterated.
                 var msgsFila = entities.Skip(i * itemsPerBatch).Take(itemsPerBatch).ToList();
 
-                logger.Debug(Name, $"Enviando item(s) {msgsFila.Count * (i + 1)} de {pagesForIntegration.Total}");
+                logger.Debug(Name, $"Enviando item(s) {page * ServiceConfig.PagingConfig + i * itemsPerBatch + msgsFila.Count} de {pagesForIntegration.Total}");
 
                 // One post per message, unlike the monitors, which post a whole batch at once.
                 foreach (var campo in msgsFila)
@@ -102,7 +102,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
                             {
                                 logger.Debug(Name, $"Atualização do Monitoramento realizada com sucesso.");
 
-                                // Errors from the queue update are swallowed; the status already
+                                // Errors from the queue update are logged; the status already
                                 // stored by AtualizarStatus stands.
                                 try
                                 {
@@ -118,9 +118,9 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
                                         filaIntegracaoService.ChangeStatus(campo.FilaIntegracaoId, integracao.Status, integracao.Transacao, integracao.SerproStatusDs);
                                     }
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-                                    // No process required
+                                    logger.Error(Name, Messages.Ops, ex);
                                 }
                             }
                             else

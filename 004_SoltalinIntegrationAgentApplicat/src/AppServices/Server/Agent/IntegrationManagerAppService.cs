@@ -48,16 +48,22 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Stopped while draining so Elapsed cannot overlap itself on another thread-pool
-            // thread.
+            // thread, and started again even when an item makes the drain throw.
             timer.Stop();
             bool processed = false;
-            // Loops until a Receive times out, the queue is empty, or an item is sent back still
-            // waiting (false).
-            do
+            try
             {
-                processed = Run(AgentEnumServer.IntegrationManagerAwait);
-            } while (processed);
-            timer.Start();
+                // Loops until a Receive times out, the queue is empty, or an item is sent back
+                // still waiting (false).
+                do
+                {
+                    processed = Run(AgentEnumServer.IntegrationManagerAwait);
+                } while (processed);
+            }
+            finally
+            {
+                timer.Start();
+            }
         }
         public override AgentEnumServer Agent
         {
@@ -223,6 +229,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
 
         public override void Dispose()
         {
+            timer.Dispose();
             base.Dispose();
         }
 

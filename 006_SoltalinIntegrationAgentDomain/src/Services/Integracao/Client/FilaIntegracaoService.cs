@@ -122,17 +122,17 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Client
 
         public PagesForIntegration GetAllItemsToMonitor()
         {
-            return GetPages(filaIntegracaoRepository.GetAllItemsToMonitor);
+            return GetPages(filaIntegracaoRepository.GetAllItemsToMonitor, ServiceConfig.PagingConfigMonitor);
         }
 
         public PagesForIntegration GetAllItemsToMonitorESocial()
         {
-            return GetPages(filaIntegracaoRepository.GetAllItemsToMonitorESocial);
+            return GetPages(filaIntegracaoRepository.GetAllItemsToMonitorESocial, ServiceConfig.PagingConfigMonitor);
         }
 
         /// <summary>
-        /// Uses the default page size. Only the eSocial integration pages use PagingConfigMonitor
-        /// instead.
+        /// Uses the default page size, that of the integration pages. The monitor pages use
+        /// PagingConfigMonitor instead.
         /// </summary>
         private PagesForIntegration GetPages(Func<int> get)
         {
@@ -167,7 +167,7 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Client
 
         public PagesForIntegration GetPagesForIntegrationESocial()
         {
-            return GetPages(filaIntegracaoRepository.GetAllItemsToIntegrateESocial, ServiceConfig.PagingConfigMonitor);
+            return GetPages(filaIntegracaoRepository.GetAllItemsToIntegrateESocial);
         }
 
         public int ChangeStatus(long filaIntegracaoId, int statusESocial, Guid transacaoUid, string retorno)

@@ -206,18 +206,19 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Server
                 // this moment.
                 var nextPurge = new DateTime(nowPurge.Year, nowPurge.Month, nowPurge.Day, nowPurge.Hour, nowPurge.Minute, 0);
 
-                // Same day and minute but at the purge hour. If that hour has already passed, ts
-                // is negative and there is no first wait.
+                // Same day and minute but at the purge hour. If that hour has already passed, the
+                // first wait runs to the purge hour of the next day.
                 var purgeDailyTimeAt = new DateTime(nowPurge.Year, nowPurge.Month, nowPurge.Day, horaExecucao, nowPurge.Minute, 0);
                 var ts = purgeDailyTimeAt - nextPurge;
+                if (ts.TotalMilliseconds < 0)
+                    ts = ts.Add(TimeSpan.FromDays(1));
 
                 // Thread.Sleep takes an int of milliseconds. A wait of up to 23 hours is about
                 // 82.8 million ms, well inside that range.
                 if (ts.TotalMilliseconds >= 0)
                     System.Threading.Thread.Sleep((int)ts.TotalMilliseconds);
 
-                // The hour is checked again after the sleep, so a call made after the purge hour
-                // skips the purge and only does the long wait.
+                // The hour is checked again after the sleep.
                 if (DateTime.Now.TimeOfDay.Hours == horaExecucao && filaIntegracaoRepository.HasItem2Purge() > 0)
                 {
                     logger.Debug(Name, "Iniciando processo de expurgo de registros V7...", null);
