@@ -123,7 +123,7 @@ namespace Soltalin.Integration.Agent.Tests
             var transacoes = Enumerable.Range(1, 45).Select(_ => Guid.NewGuid()).ToArray();
             for (int i = 0; i < 45; i++) Database.Execute("INSERT INTO FilaIntegracao (ProEmpId, CadastroId, Codigo, Status, TransacaoUid) VALUES (1, 14, ?, 1, ?)", (i + 1).ToString("000000"), transacoes[i].ToString());
             var servidor = new HttpClientService(new HttpClientRepository(logger) { Config = new ConfigHttp { ServerEndPoint = ServiceConfig.ServerEndPoint, ServerPath = ServiceConfig.MonitorStatus, ServiceName = "monitoramento" } });
-            var monitor = new MonitorAppService(new FilaIntegracaoService(new FilaIntegracaoRepository(), new ConfiguracoesCodigosRepository(), new ConfigPurgeRepository(), logger), new LoteFalha(servidor, transacoes[10]), logger);
+            var monitor = new MonitorAppService(Service.Fila(logger), new LoteFalha(servidor, transacoes[10]), logger);
 
             monitor.Run();
 
@@ -164,7 +164,7 @@ namespace Soltalin.Integration.Agent.Tests
         [Fact]
         public void Modules_without_a_COL_warns_and_returns_false()
         {
-            var modules = new ModulesAppService(new FilaIntegracaoService(new FilaIntegracaoRepository(), new ConfiguracoesCodigosRepository(), new ConfigPurgeRepository(), logger),
+            var modules = new ModulesAppService(Service.Fila(logger),
                 new HttpClientService(new HttpClientRepository(logger) { Config = new ConfigHttp() }), logger, new CadastroService(new CadastroRepository(), new EmptyCol()));
 
             Assert.False(modules.Run());
@@ -196,7 +196,7 @@ namespace Soltalin.Integration.Agent.Tests
         public void Sender_keeps_the_status_and_stores_the_message_when_the_server_answers_an_error()
         {
             Database.AddRow(14, "000045", 0);
-            var sender = new SenderAppService(new FilaIntegracaoService(new FilaIntegracaoRepository(), new ConfiguracoesCodigosRepository(), new ConfigPurgeRepository(), logger),
+            var sender = new SenderAppService(Service.Fila(logger),
                 new HttpClientService(new HttpClientRepository(logger) { Config = new ConfigHttp { ServerEndPoint = ServiceConfig.ServerEndPoint, ServerPath = "api/inexistente", ServiceName = "envio" } }), logger);
 
             sender.Run();

@@ -7,9 +7,7 @@ using Soltalin.Integration.Agent.Application.AppServices.Client.Agent;
 using Soltalin.Integration.Agent.Client;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.Domain.Services.Common;
-using Soltalin.Integration.Agent.Domain.Services.Integracao.Client;
 using Soltalin.Integration.Agent.Domain.ValueObjects;
-using Soltalin.Integration.Agent.Infra.DataClient.Repositories;
 using Soltalin.Integration.Agent.Infra.Network;
 using TelvorixESocialIntegrador;
 using Xunit;
@@ -93,7 +91,7 @@ namespace Soltalin.Integration.Agent.Tests
         {
             AddEvent("E1", "1001", "00001");
             var config = new ConfigHttp { ServerEndPoint = ServiceConfig.ServerEndPointESocial, ServerPath = ServiceConfig.ServerPathESocial, ServiceName = "envio", IdentityTokenEndPoint = ServiceConfig.IdentityTokenEndPoint, ClientId = "outro-cliente", Secret = "errado", Scope = ServiceConfig.ScopeESocial };
-            var sender = new SenderESocialAppService(new FilaIntegracaoService(new FilaIntegracaoRepository(), new ConfiguracoesCodigosRepository(), new ConfigPurgeRepository(), logger),
+            var sender = new SenderESocialAppService(Service.Fila(logger),
                 new HttpClientService(new HttpClientRepository(logger) { Config = config }), logger);
 
             sender.Run();

@@ -6,6 +6,8 @@ using System.Linq;
 using Mono.Data.Sqlite;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
+using Soltalin.Integration.Agent.Domain.Services.Integracao.Client;
+using Soltalin.Integration.Agent.Infra.DataClient.Repositories;
 using Soltalin.Integration.Server.StandIn;
 using Xunit;
 
@@ -92,6 +94,12 @@ namespace Soltalin.Integration.Agent.Tests
         /// </summary>
         public static Dictionary<string, AgentBase> Agents(Client.IntegrationAgentService service) =>
             (Dictionary<string, AgentBase>)typeof(Client.IntegrationAgentService).GetField("_agents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(service);
+
+        /// <summary>
+        /// The queue service over the ERP database, as IntegrationAgentService gives each agent.
+        /// </summary>
+        public static FilaIntegracaoService Fila(ILogger logger) =>
+            new FilaIntegracaoService(new FilaIntegracaoRepository(), new ConfiguracoesCodigosRepository(), new ConfigPurgeRepository(), logger);
     }
 
     /// <summary>
