@@ -42,14 +42,14 @@ namespace Telvorix.PluginAlteracaoCadastral
             var caminhoArquivoSaida = Path.Combine(Parametros["DirG"], "Temp", nomeArquivoSaida);
             Directory.CreateDirectory(caminhoArquivoSaida);
             // A missing DirP falls back to a path relative to the current directory.
-            var caminhoExecDLL = Path.Combine(Parametros["DirP"] ?? "", "PcGold", "Gps", "GPS010100.exe");
+            var caminhoExecutavel = Path.Combine(Parametros["DirP"] ?? "", "PcGold", "Gps", "GPS010100.exe");
             var parametros = "PcGold," + Parametros["CodigoOperador"] + ",0," + Parametros["ProEmp"] + "," + Parametros["ProEmp"] + ",000000000000259," + Parametros["Servidor"] + "," + Parametros["Servidor"] + ",1," + nomeArquivoSaida + ",A";
 
             // The XML must exist before the process starts, because the executable reads it from
             // the folder named in its arguments.
             CriarDadosXml(alteracaoFuncionario, Path.Combine(caminhoArquivoSaida, nomeArquivo));
 
-            ProcessStartInfo psi = new ProcessStartInfo(caminhoExecDLL, parametros);
+            ProcessStartInfo psi = new ProcessStartInfo(caminhoExecutavel, parametros);
             using (Process proc = new Process { StartInfo = psi })
             {
                 proc.Start();
@@ -88,13 +88,11 @@ namespace Telvorix.PluginAlteracaoCadastral
             funcionario.CartTrabComplemento = !string.IsNullOrEmpty(funcionario.CarteiraProfNumero) && funcionario.CarteiraProfNumero.Length > 7 ? funcionario.CarteiraProfNumero.Substring(0, 1) : null;
             funcionario.CarteiraProfNumero = null;
 
-            string ddd = string.Empty;
-            var celular = Extensions.ToGAPNumero(funcionario.CelularNumero, out ddd);
-            funcionario.CelularNumero = celular;
+            string ddd;
+            funcionario.CelularNumero = Extensions.ToGAPNumero(funcionario.CelularNumero, out ddd);
             funcionario.CelularDDD = ddd;
 
-            var telefone = Extensions.ToGAPNumero(funcionario.TelefoneNumero, out ddd);
-            funcionario.TelefoneNumero = telefone;
+            funcionario.TelefoneNumero = Extensions.ToGAPNumero(funcionario.TelefoneNumero, out ddd);
             funcionario.TelefoneDdd = ddd;
 
             // The PIS is cut at the first '.' and zero-padded to eleven digits: "1234567.0"
@@ -132,10 +130,10 @@ namespace Telvorix.PluginAlteracaoCadastral
         }
         private static void CriarDadosXml<T>(T dados, string localArquivo)
         {
-            XmlSerializer xsDataShare = new XmlSerializer(typeof(T));
+            XmlSerializer serializer = new XmlSerializer(typeof(T));
             using (XmlWriter writer = XmlWriter.Create(localArquivo))
             {
-                xsDataShare.Serialize(writer, dados);
+                serializer.Serialize(writer, dados);
                 writer.Close();
             }
         }

@@ -114,10 +114,10 @@ namespace Telvorix.PluginAlteracaoCadastral.Helper
                     {
                         foreach (var propriedade in obj.GetType().GetProperties())
                         {
-                            var valor2 = propriedade.GetValue(obj);
+                            var valorItem = propriedade.GetValue(obj);
                             // Unlike the top-level check, this condition also treats null as
                             // blank, so null item properties get "Em Branco" too.
-                            if(!IsEmptyOrWhiteSpace(valor2?.ToString()) && valor2?.ToString() != DateTime.MinValue.ToString("yyyyMMdd"))
+                            if(!IsEmptyOrWhiteSpace(valorItem?.ToString()) && valorItem?.ToString() != DateTime.MinValue.ToString("yyyyMMdd"))
                             {
                                 continue;
                             }
@@ -153,7 +153,7 @@ namespace Telvorix.PluginAlteracaoCadastral.Helper
                 return numeroCtps.Substring(1, numeroCtps.Length - 1) + "." + ctpsSerie.PadLeft(5, '0') + "-" + ctpsUf;
             }
 
-            return numeroCtps.ToString().PadLeft(7, '0') + "." + ctpsSerie.PadLeft(5, '0') + "-" + ctpsUf;
+            return numeroCtps.PadLeft(7, '0') + "." + ctpsSerie.PadLeft(5, '0') + "-" + ctpsUf;
         }
 
         public static string ToGAPEstrangeiroPortariaNaturalizacao(string estrangeiroPortariaNat)
@@ -345,15 +345,15 @@ namespace Telvorix.PluginAlteracaoCadastral.Helper
         /// none, so the member name ("A", "AB") is returned. Other numbers give "", and non-numeric
         /// text gives null.
         /// </summary>
-        public static string GetHabilitacaoCategoriaGAP(string cnhNumero)
+        public static string GetHabilitacaoCategoriaGAP(string cnhCategoria)
         {
-            if (cnhNumero == null)
+            if (cnhCategoria == null)
             {
                 return null;
             }
 
             int habilitacaoCategoria;
-            if (int.TryParse(cnhNumero, out habilitacaoCategoria))
+            if (int.TryParse(cnhCategoria, out habilitacaoCategoria))
             {
                 switch (habilitacaoCategoria)
                 {
