@@ -13,8 +13,8 @@ namespace Telvorix.PluginVariaveisMensais
 
         public override SolicitacaoImportacaoPluginValidacaoResultado Validar(Dados dados)
         {
-            bool existeRotina = false;
-            string CodigoRotina = string.Empty;
+            bool existeEvento = false;
+            string rotinaRecibo = string.Empty;
             string eventodescricao = string.Empty;
             CodigoRotina codigoRotina = null;
             List<CodigoRotina> todosRotinas = null;
@@ -30,13 +30,13 @@ namespace Telvorix.PluginVariaveisMensais
                 throw new Exception("O parâmetro 'DirG' não pode ser deixado em branco.");
             // The directory and operator are stored on the shared repository instance before any
             // lookup, because the lookups below use that instance.
-            RepositorioBtr.Instancia.DirG = this.Parametros["DirG"].ToString();
+            RepositorioBtr.Instancia.DirG = this.Parametros["DirG"];
 
             if (string.IsNullOrEmpty(this.Parametros["CodigoOperador"]))
                 throw new Exception("O parâmetro 'CodigoOperador' não pode ser deixado em branco.");
             else if (this.Parametros["CodigoOperador"].Length != 5)
                 throw new Exception("O parâmetro 'CodigoOperador' não é válido.");
-            RepositorioBtr.Instancia.CodigoOperador = this.Parametros["CodigoOperador"].ToString();
+            RepositorioBtr.Instancia.CodigoOperador = this.Parametros["CodigoOperador"];
 
 
             if (string.IsNullOrEmpty(dados.EmpresaContribuinteCodigo))
@@ -72,22 +72,21 @@ namespace Telvorix.PluginVariaveisMensais
                         resultado.Add("O campo 'EventoCodigo' não é válido.");
 
                     codigoRotina = new CodigoRotina();
-                    todosRotinas = new List<CodigoRotina>();
                     todosRotinas = codigoRotina.ListarRotina();
                     
-                    existeRotina = RepositorioBtr.Instancia.VerificarExistenciaEvento(dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoCodigo);
-                    if (existeRotina == true)
+                    existeEvento = RepositorioBtr.Instancia.VerificarExistenciaEvento(dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoCodigo);
+                    if (existeEvento)
                     {
                         // Reads the event loaded by the preceding VerificarExistenciaEvento call,
                         // so it must stay after that call and inside the existence check.
-                        CodigoRotina = (string)ConexaoBtr.ProMdGps.Evento.RotinaRecibo;
+                        rotinaRecibo = (string)ConexaoBtr.ProMdGps.Evento.RotinaRecibo;
                         eventodescricao = (string)ConexaoBtr.ProMdGps.Evento.EventoDescricao;
                         // Event "002" is never checked for invalid minutes.
                         if (dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoCodigo != "002") {
                             // An empty routine code is compared as "0". The minutes check applies
                             // only to events whose receipt routine appears in the list returned by
                             // ListarRotina.
-                            if ((todosRotinas.Any(s => s.Codigo.Equals(CodigoRotina == "" ? "0" : CodigoRotina))) == true)
+                            if (todosRotinas.Any(s => s.Codigo.Equals(rotinaRecibo == "" ? "0" : rotinaRecibo)))
                             {
                                 // Formats the quantity with two decimals and takes the part after
                                 // the separator as the minutes value. For example, 8.75 becomes
@@ -95,15 +94,15 @@ namespace Telvorix.PluginVariaveisMensais
                                 // Replacing ',' with '.' first makes the split work whether the
                                 // current culture uses a comma or a dot as the decimal separator.
                                 string[] valoreventos = dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoValor.ToString("N2").Replace(',', '.').Split(new Char[] { '.' });
-                                decimal hora = 0;
+                                decimal minutos = 0;
                                 if (valoreventos.Count() == 1)
-                                    hora = 0;
+                                    minutos = 0;
                                 else
-                                    hora = Convert.ToInt32(valoreventos[valoreventos.Length - 1]);
+                                    minutos = Convert.ToInt32(valoreventos[valoreventos.Length - 1]);
 
                                 // Only minutes above 60 are flagged. The quantity is read as
                                 // hours.minutes, so 8.61 counts as inconsistent but 8.60 passes.
-                                if (hora > 60)
+                                if (minutos > 60)
                                 {
 
                                     stringEventos.Append(string.Format("Funcionário: {0} ", dados.SolicitacaoFuncionarios[i].EmpresaContribuinteFuncionarioCodigo));

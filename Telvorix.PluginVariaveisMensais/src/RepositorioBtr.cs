@@ -54,8 +54,8 @@ namespace Telvorix.PluginVariaveisMensais
             int i = 0;
             int count;
             bool status;
-            string minhaDivisao;
-            string divTemp = string.Empty;
+            string divisaoCadastrada;
+            string alocacao = string.Empty;
 
             // The monthly file is opened for the given period only when it is not already open. On
             // failure, the connection error is copied here and false is returned.
@@ -73,11 +73,11 @@ namespace Telvorix.PluginVariaveisMensais
                 // more than once is always flagged as allocated outside the registered division,
                 // and the registered-division lookup is skipped.
                 count = dados.SolicitacaoFuncionarios.Where(f => f.EmpresaContribuinteFuncionarioCodigo.Equals(dados.SolicitacaoFuncionarios[i].EmpresaContribuinteFuncionarioCodigo)).Count();
-                minhaDivisao = null;
-                divTemp = string.Empty;
+                divisaoCadastrada = null;
+                alocacao = string.Empty;
                 if (count < 2)
                 {
-                    minhaDivisao = RetornarDivisaoRhCadastroFuncionario(dados.EmpresaContribuinteCodigo, dados.SolicitacaoFuncionarios[i].EmpresaContribuinteFuncionarioCodigo);
+                    divisaoCadastrada = RetornarDivisaoRhCadastroFuncionario(dados.EmpresaContribuinteCodigo, dados.SolicitacaoFuncionarios[i].EmpresaContribuinteFuncionarioCodigo);
                 }
 
                 for (int j = 0; j < dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos.Count; j++)
@@ -99,12 +99,11 @@ namespace Telvorix.PluginVariaveisMensais
                     }
 
                     Telvorix.Gps.Eventos.ConversaoHoras.Conversao conversao = new Gps.Eventos.ConversaoHoras.Conversao();
-                    Telvorix.Gps.Eventos.ConversaoHoras.Model.DadosRetorno resultado = new Gps.Eventos.ConversaoHoras.Model.DadosRetorno();
                     // The conversion receives the value with two decimals, a dot separator and no
                     // group separators, e.g. 8,5 becomes "8,50" and then "8.50". It reads the
                     // event code from the current record, which is the stored code when the
                     // record already existed.
-                    resultado = conversao.obterDados(ConexaoBtr.ProMdGps.Vmmaaaa.EventoCodigo, dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoValor.ToString("F2").Replace(',', '.'), Instancia.DirG);
+                    Telvorix.Gps.Eventos.ConversaoHoras.Model.DadosRetorno resultado = conversao.obterDados(ConexaoBtr.ProMdGps.Vmmaaaa.EventoCodigo, dados.SolicitacaoFuncionarios[i].SolicitacaoEmpresaContribuinteFuncionarioEventos[j].EventoValor.ToString("F2").Replace(',', '.'), Instancia.DirG);
                     // Event "002" and events without a centesimal conversion keep the requested
                     // value as sent.
                     if (resultado.ValorCentesimal == null || ConexaoBtr.ProMdGps.Vmmaaaa.EventoCodigo == "002")
@@ -116,27 +115,27 @@ namespace Telvorix.PluginVariaveisMensais
                     {
                         ConexaoBtr.ProMdGps.Vmmaaaa.ValoresHorasPercentuais = resultado.ValorCentesimal.ToString().Replace(',', '.');
                     }
-                    // If the registered division was not found, divTemp stays empty for this
+                    // If the registered division was not found, alocacao stays empty for this
                     // employee.
                     if (count > 1)
                     {
-                        divTemp = "1";
+                        alocacao = "1";
                     }
                     else
                     {
-                        if(minhaDivisao != null)
+                        if(divisaoCadastrada != null)
                         {
                             // Only the registered division is trimmed. An equal division gives "0"
                             // and any other gives "1".
-                            if (minhaDivisao.Trim().Equals(dados.SolicitacaoFuncionarios[i].DivisaoCodigo))
+                            if (divisaoCadastrada.Trim().Equals(dados.SolicitacaoFuncionarios[i].DivisaoCodigo))
 
-                                divTemp = "0";
+                                alocacao = "0";
                             else
-                                divTemp = "1";
+                                alocacao = "1";
                         }
                     }
 
-                    ConexaoBtr.ProMdGps.Vmmaaaa.FuncionariosAlocacao = divTemp;
+                    ConexaoBtr.ProMdGps.Vmmaaaa.FuncionariosAlocacao = alocacao;
 
                     // The first failed write stops processing. Records saved before it stay
                     // written.
