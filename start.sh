@@ -5,7 +5,7 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build -nologo -v q Soltalin.Integration.Agent.slnx
-bin=003_SoltalinIntegrationAgentClient/bin/Debug/net48
+bin=Soltalin.Integration.Agent.Client/bin/Debug/net48
 [ -f "$bin/BELVEVIKINT.db" ] || sqlite3 "$bin/BELVEVIKINT.db" < 007_SoltalinIntegrationAgentInfraDat/schema.sql
 mono stubs/Server/bin/Debug/net48/IntegrationServer.exe & server=$!
 cd "$bin"
