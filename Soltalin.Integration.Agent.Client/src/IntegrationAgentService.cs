@@ -29,10 +29,10 @@ namespace Soltalin.Integration.Agent.Client
 
         private const string CLASS_NAME = "IntegrationAgentService";
 
-        private Dictionary<string, Agent.CrossCutting.IoC.AgentBase> _agents;
-        private Dictionary<string, System.Threading.Thread> _workerThreads;
+        private Dictionary<string, AgentBase> _agents;
+        private Dictionary<string, Thread> _workerThreads;
         private ILogger Logger;
-        private System.ComponentModel.IContainer components;
+        private IContainer components;
 
         #endregion
 
@@ -57,7 +57,7 @@ namespace Soltalin.Integration.Agent.Client
             // The agent name is the key here and also the thread name, and OnStop looks agents up
             // by thread name, so both must stay equal and unique; a duplicate key throws when it
             // is added.
-            _agents = new Dictionary<string, Agent.CrossCutting.IoC.AgentBase>();
+            _agents = new Dictionary<string, AgentBase>();
 
 
             if (!ServiceConfig.IsDisabledModules)
@@ -113,7 +113,7 @@ namespace Soltalin.Integration.Agent.Client
 
         private ConfigHttp CreateConfigSenderESocial()
         {
-            var configHttp = new ConfigHttp
+            return new ConfigHttp
             {
                 ServerEndPoint = ServiceConfig.ServerEndPointESocial,
                 ServerPath = ServiceConfig.ServerPathESocial,
@@ -123,43 +123,39 @@ namespace Soltalin.Integration.Agent.Client
                 Scope = ServiceConfig.ScopeESocial,
                 Secret = ServiceConfig.SecretESocial
             };
-            return configHttp;
         }
         private ConfigHttp CreateConfigSender()
         {
-            var configHttp = new ConfigHttp
+            return new ConfigHttp
             {
                 ServerEndPoint = ServiceConfig.ServerEndPoint,
                 ServerPath = ServiceConfig.ServerPath,
                 ServiceName = "envio",
             };
-            return configHttp;
         }
 
         private ConfigHttp CreateConfigModules()
         {
-            var configHttp = new ConfigHttp
+            return new ConfigHttp
             {
                 ServerEndPoint = ServiceConfig.ServerEndPoint,
                 ServerPath = ServiceConfig.Modules,
                 ServiceName = "modulos",
             };
-            return configHttp;
         }
         private ConfigHttp CreateConfigMonitor()
         {
-            var configHttp = new ConfigHttp
+            return new ConfigHttp
             {
                 ServerEndPoint = ServiceConfig.ServerEndPoint,
                 ServerPath = ServiceConfig.MonitorStatus,
                 ServiceName = "monitoramento",
             };
-            return configHttp;
         }
 
         private ConfigHttp CreateConfigMonitorESocial()
         {
-            var configHttp = new ConfigHttp
+            return new ConfigHttp
             {
                 ServerEndPoint = ServiceConfig.ServerEndPointMonitorESocial,
                 ServerPath = ServiceConfig.ServerPathMonitorESocial,
@@ -169,7 +165,6 @@ namespace Soltalin.Integration.Agent.Client
                 Scope = ServiceConfig.ScopeESocial,
                 Secret = ServiceConfig.SecretESocial
             };
-            return configHttp;
         }
         /// <summary>
         /// Purge makes no HTTP calls, but Create still builds an HTTP client service, so it gets an
@@ -177,8 +172,7 @@ namespace Soltalin.Integration.Agent.Client
         /// </summary>
         private ConfigHttp CreateConfigPurge()
         {
-            var configHttp = new ConfigHttp();
-            return configHttp;
+            return new ConfigHttp();
         }
 
         /// <summary>
@@ -192,12 +186,12 @@ namespace Soltalin.Integration.Agent.Client
 
             IConfiguracoesCodigosRepository configuracoesCodigosRepository = new ConfiguracoesCodigosRepository();
             FilaIntegracaoRepository repository = new FilaIntegracaoRepository();
-            IConfigPurgeRepository _configPurgeRepository = new ConfigPurgeRepository();
-            IFilaIntegracaoService _filaIntegracaoService = new FilaIntegracaoService(repository, configuracoesCodigosRepository, _configPurgeRepository, Logger);
+            IConfigPurgeRepository configPurgeRepository = new ConfigPurgeRepository();
+            IFilaIntegracaoService filaIntegracaoService = new FilaIntegracaoService(repository, configuracoesCodigosRepository, configPurgeRepository, Logger);
             
-            IHttpClientService _httpClientService = new HttpClientService(new HttpClientRepository(Logger) { Config = configHttp, Name = name });
+            IHttpClientService httpClientService = new HttpClientService(new HttpClientRepository(Logger) { Config = configHttp, Name = name });
 
-            var services = new List<object> { _filaIntegracaoService, _httpClientService, Logger };
+            var services = new List<object> { filaIntegracaoService, httpClientService, Logger };
 
             if (optional != null && optional.Length > 0) { services.AddRange(optional); }
 
@@ -257,7 +251,7 @@ namespace Soltalin.Integration.Agent.Client
             Logger.Debug(CLASS_NAME, "Iniciando Threads...");
             foreach (var kp in _workerThreads)
             {
-                if (isfirstAgent == false)
+                if (!isfirstAgent)
                 {
                     // Agents begin 10 seconds apart, so with six agents the last one begins about
                     // 50 seconds after the first; each thread waits its own turn, so OnStart does
@@ -318,7 +312,7 @@ namespace Soltalin.Integration.Agent.Client
 
                                                 // A worker gets 5 seconds to notice KeepLooping is
                                                 // false and leave its loop before it is aborted.
-                                                if (t.Join(5000) == false)
+                                                if (!t.Join(5000))
                                                 {
                                                     Logger.Debug(CLASS_NAME, t.Name + " Timeout para finalizar atingido: Sinalizando ABORT...");
                                                     t.Abort();
@@ -403,7 +397,7 @@ namespace Soltalin.Integration.Agent.Client
 
         private void InitializeComponent()
         {
-            this.components = new System.ComponentModel.Container();
+            this.components = new Container();
             this.ServiceName = CLASS_NAME;
         }
 

@@ -24,7 +24,7 @@ namespace Soltalin.Integration.Agent.Client
 
                 // Adds TLS 1.2 to the protocols already enabled instead of replacing them, before
                 // any agent thread makes a request.
-                if (ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Tls12) == false)
+                if (!ServicePointManager.SecurityProtocol.HasFlag(SecurityProtocolType.Tls12))
                 {
                     ServicePointManager.SecurityProtocol = ServicePointManager.SecurityProtocol | SecurityProtocolType.Tls12;
                 }
@@ -40,7 +40,7 @@ namespace Soltalin.Integration.Agent.Client
 
                     // Nothing in the shown code clears this flag, so the interactive loop keeps
                     // running until the process is ended from outside.
-                    while (_waitServiceThreadsExecution == true)
+                    while (_waitServiceThreadsExecution)
                     {
                         System.Threading.Thread.Sleep(100);
                     }
@@ -61,7 +61,7 @@ namespace Soltalin.Integration.Agent.Client
             {
                 // Exceptions that CanHandle rejects are rethrown at once without being logged; the
                 // finally block still disposes the service and flushes the log.
-                if (ex.CanHandle() == false) { throw; }
+                if (!ex.CanHandle()) { throw; }
 
                 Logger.Error(CALLER, ex);
 
