@@ -30,7 +30,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client
         protected abstract void SendItem(int page, PagesForIntegration pagesForIntegration);
         #endregion
 
-        #region Protected Consant
+        #region Protected Constant
 
         /// <summary>
         /// ESocial status codes treated as final by subclasses; the numbers are not used in this
@@ -60,9 +60,9 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client
         }
         #endregion
 
-        #region Propety PagesForIntegration
+        #region Property PagesForIntegration
         protected PagesForIntegration PagesForIntegration { get; set; }
-        #endregion Propery PagesForIntegration
+        #endregion Property PagesForIntegration
 
         #region Property Name
         public string Name { get; set; }

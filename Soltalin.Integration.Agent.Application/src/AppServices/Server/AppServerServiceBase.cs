@@ -49,7 +49,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server
         }
         #endregion
 
-        #region Propety Name
+        #region Property Name
         private string _Name;
         public string Name
         {
@@ -66,8 +66,8 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server
         }
         #endregion
 
-        #region Propety Agent
-        public abstract Domain.ValueObjects.AgentEnumServer Agent { get; }
+        #region Property Agent
+        public abstract AgentEnumServer Agent { get; }
         #endregion
 
         #region Method Public
@@ -75,7 +75,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server
         {
             // Subclasses that leave Agent as Undefined never touch the queue; Run reports false so
             // callers can stop.
-            if (Agent == Domain.ValueObjects.AgentEnumServer.Undefined)
+            if (Agent == AgentEnumServer.Undefined)
             {
                 logger.Debug(Name, "Agent não iniciado...", null);
                 return false;
@@ -152,7 +152,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server
         public virtual async Task<bool> RunAsync()
         {
             #region Check Agent
-            if (Agent == Domain.ValueObjects.AgentEnumServer.Undefined)
+            if (Agent == AgentEnumServer.Undefined)
             {
                 logger.Debug(Name, "Agent não iniciado...", null);
                 return false;

@@ -115,8 +115,8 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
                                             // return XML, so a 5000-character reply keeps its
                                             // first 3000. The full escaped text has already gone
                                             // to AtualizarStatus.
-                                            string XmlRetorno = (integracao.XmlRetorno == null) ? "" : (integracao.XmlRetorno.Length > 3000 ? integracao.XmlRetorno.Substring(0, 3000) : integracao.XmlRetorno);
-                                            filaIntegracaoService.ChangeStatus(filaIntegracaoESocial.FilaIntegracaoId, integracao.Status, XmlRetorno);
+                                            string xmlRetorno = (integracao.XmlRetorno == null) ? "" : (integracao.XmlRetorno.Length > 3000 ? integracao.XmlRetorno.Substring(0, 3000) : integracao.XmlRetorno);
+                                            filaIntegracaoService.ChangeStatus(filaIntegracaoESocial.FilaIntegracaoId, integracao.Status, xmlRetorno);
                                         }
                                     }
                                     else

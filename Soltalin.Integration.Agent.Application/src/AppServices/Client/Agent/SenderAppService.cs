@@ -66,19 +66,19 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
                         logger.Warning(Name, $"Tamanho da mensagem: {fileDetails.Format} ");
                         if (fileDetails.Length > 2 && fileDetails.Size >= EnumSize.MB)
                         {
-                            var mensagem = $"<<Cadastro {item.CadastroId.ToString()},codigo {item.Codigo}>>. O tamanho dessa mensagem é de: {fileDetails.Format} que é superior ao permitido ( 2MB ) ";
+                            var mensagem = $"<<Cadastro {item.CadastroId},codigo {item.Codigo}>>. O tamanho dessa mensagem é de: {fileDetails.Format} que é superior ao permitido ( 2MB ) ";
                             filaIntegracaoService.ChangeStatusError(new long[] { item.FilaIntegracaoId }, Status.Error, mensagem);
                             logger.Warning(Name, mensagem);
                         }
                         else
                         {
-                            PostAsJsonAsync(json, pagesForIntegration, new FilaIntegracao[] { item });
+                            PostAsJson(json, pagesForIntegration, new FilaIntegracao[] { item });
                         }
                     }
                 }
                 else
                 {
-                    PostAsJsonAsync(json, pagesForIntegration, items);    
+                    PostAsJson(json, pagesForIntegration, items);    
                 }                
             });
         }
@@ -86,7 +86,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent
         /// <summary>
         /// Records one outcome per sent item; every item in the post shares the same error result.
         /// </summary>
-        private void PostAsJsonAsync(string json, PagesForIntegration pagesForIntegration, FilaIntegracao[] filaIntegracoes)
+        private void PostAsJson(string json, PagesForIntegration pagesForIntegration, FilaIntegracao[] filaIntegracoes)
         {
             var filaIntegracoesCount = filaIntegracoes.Count();
             logger.Debug(Name, $"Enviando item(s) {filaIntegracoesCount} de {pagesForIntegration.Total}");

@@ -5,6 +5,7 @@ using Soltalin.Integration.Agent.Domain.Interfaces.Repository.Integracao.Server;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Integracao.Server;
 using Soltalin.Integration.Agent.Domain.ValueObjects;
+using Soltalin.Integration.Agent.Domain.ValueObjects.Enum;
 using System;
 using System.Data.SqlClient;
 using System.Timers;
@@ -33,7 +34,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
             Name = "IntegrationManagerAppService";
             // Run in the base class uses this service, so it must carry the agent name before the
             // first item.
-            this.filaIntegracaoService.Name = Name; /// O método base, utiliza esse serviço, será necessário atribuir o nome.
+            this.filaIntegracaoService.Name = Name;
             this.filaIntegracaoRepository = filaIntegracaoRepository;
             // Every 5000 ms the await queue is drained; the timer starts inside the constructor,
             // before any caller code runs.
@@ -80,7 +81,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
         public override bool Run()
         {
             #region Check Agent
-            if (Agent == Domain.ValueObjects.AgentEnumServer.Undefined)
+            if (Agent == AgentEnumServer.Undefined)
             {
                 logger.Debug(Name, "Agent não iniciado...", null);
                 return false;
@@ -135,7 +136,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
             }
             catch (TimeoutException)
             {
-                logger.Debug(Name, $"Timeout aguardando mensagem na fila ({agentEnumServer.ToString()}).", null);
+                logger.Debug(Name, $"Timeout aguardando mensagem na fila ({agentEnumServer}).", null);
                 return false;
             }
             if (queueItem == null)
@@ -145,7 +146,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
             }
             try
             {
-                logger.Debug(Name, $"Item da fila de espera obtido #{queueItem.FilaIntegracaoId}, {queueItem.CadastroId.ToString()} : Codigo {queueItem.Codigo} ", null);
+                logger.Debug(Name, $"Item da fila de espera obtido #{queueItem.FilaIntegracaoId}, {queueItem.CadastroId} : Codigo {queueItem.Codigo} ", null);
                 return CheckedItem(queueItem);
             }
             catch (Exception ex)
@@ -171,9 +172,9 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
 
         private AgentEnumServer GetAgentType(FilaIntegracaoManager filaIntegracao)
         {
-            if (filaIntegracao.CadastroId == Domain.ValueObjects.Enum.Cadastro.Usuario)
+            if (filaIntegracao.CadastroId == Cadastro.Usuario)
                 return AgentEnumServer.IntegrationAgentUsuario;
-            else if (filaIntegracao.CadastroId == Domain.ValueObjects.Enum.Cadastro.EmpresaLicenciada)
+            else if (filaIntegracao.CadastroId == Cadastro.EmpresaLicenciada)
                 return AgentEnumServer.IntegrationAgent;
             return AgentEnumServer.IntegrationAgent;
         }
@@ -190,7 +191,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
                 return false;
             }
 
-            logger.Debug(Name, $"#{filaIntegracaoManager.FilaIntegracaoId} Verificando prioridade <{filaIntegracaoManager.Prioridade}> do cadastro <{filaIntegracaoManager.CadastroId.ToString()}> : Codigo <{filaIntegracaoManager.Codigo}> da empresa licenciada <{filaIntegracaoManager.EmpresaLicenciadaCodigoCol}> chave <{filaIntegracaoManager.ChavePrioridade}>", null);
+            logger.Debug(Name, $"#{filaIntegracaoManager.FilaIntegracaoId} Verificando prioridade <{filaIntegracaoManager.Prioridade}> do cadastro <{filaIntegracaoManager.CadastroId}> : Codigo <{filaIntegracaoManager.Codigo}> da empresa licenciada <{filaIntegracaoManager.EmpresaLicenciadaCodigoCol}> chave <{filaIntegracaoManager.ChavePrioridade}>", null);
 
             try
             {
@@ -216,12 +217,12 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
             filaIntegracaoManager.WaitAntecessorasCount++;
             if (filaIntegracaoManager.WaitAntecessorasCount > ServiceConfig.WaitAntecessorasMaxCount)
             {
-                logger.Warning(Name, $"#{filaIntegracaoManager.FilaIntegracaoId} Não foi possível integrar uma ou mais dependências: Prioridade <{filaIntegracaoManager.Prioridade}> do cadastro <{filaIntegracaoManager.CadastroId.ToString()}> : Codigo <{filaIntegracaoManager?.Codigo}> da empresa licenciada <{filaIntegracaoManager?.EmpresaLicenciadaCodigoCol}> chave <{filaIntegracaoManager?.ChavePrioridade}>", null);
+                logger.Warning(Name, $"#{filaIntegracaoManager.FilaIntegracaoId} Não foi possível integrar uma ou mais dependências: Prioridade <{filaIntegracaoManager.Prioridade}> do cadastro <{filaIntegracaoManager.CadastroId}> : Codigo <{filaIntegracaoManager?.Codigo}> da empresa licenciada <{filaIntegracaoManager?.EmpresaLicenciadaCodigoCol}> chave <{filaIntegracaoManager?.ChavePrioridade}>", null);
                 filaIntegracaoRepository.Error(filaIntegracaoManager.FilaIntegracaoId, "Não foi possível integrar uma ou mais dependências.");
             }
             else
             {
-                logger.Debug(Name, $"#{filaIntegracaoManager.FilaIntegracaoId} Antecessores não processandos: prioridade <{filaIntegracaoManager.Prioridade}> do cadastro <{filaIntegracaoManager.CadastroId.ToString()}> : Codigo <{filaIntegracaoManager.Codigo}> da empresa licenciada <{filaIntegracaoManager.EmpresaLicenciadaCodigoCol}> chave <{filaIntegracaoManager.ChavePrioridade}>", null);
+                logger.Debug(Name, $"#{filaIntegracaoManager.FilaIntegracaoId} Antecessores não processandos: prioridade <{filaIntegracaoManager.Prioridade}> do cadastro <{filaIntegracaoManager.CadastroId}> : Codigo <{filaIntegracaoManager.Codigo}> da empresa licenciada <{filaIntegracaoManager.EmpresaLicenciadaCodigoCol}> chave <{filaIntegracaoManager.ChavePrioridade}>", null);
                 queue.Send(filaIntegracaoManager, AgentEnumServer.IntegrationManagerAwait);
             }
             return true;
@@ -247,7 +248,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Server.Agent
                 LogException(ex.InnerException, filaIntegracaoManager);
                 return;
             }
-            string message = $"#FilaIntegracaoId - {filaIntegracaoManager.FilaIntegracaoId}. {CrossCutting.IoC.Messages.Ops}";
+            string message = $"#FilaIntegracaoId - {filaIntegracaoManager.FilaIntegracaoId}. {Messages.Ops}";
 
             if (ex is SqlException)
             {

@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Soltalin.Integration.Agent.Application.Interfaces.Client.Agent.Monitor;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Common;
+using Soltalin.Integration.Agent.Domain.Entities.Integracao;
 using Soltalin.Integration.Agent.Domain.Interfaces.Services.Integracao.Client;
+using Soltalin.Integration.Agent.Domain.ValueObjects;
 
 namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent.Monitor
 {
@@ -11,7 +15,7 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent.Monito
     /// Refreshes the customer's active module list from the remote service when a refresh is due,
     /// using the local COL number as the request key.
     /// </summary>
-    public class ModulesAppService : AppClientServiceBase, Interfaces.Client.Agent.Monitor.IModulesAppService
+    public class ModulesAppService : AppClientServiceBase, IModulesAppService
     {
         private readonly ICadastroService cadastroService;
 
@@ -34,8 +38,8 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent.Monito
             {
                 try
                 {
-                    string num_col = cadastroService.GetNumCol();
-                    if (String.IsNullOrEmpty(num_col))
+                    string numCol = cadastroService.GetNumCol();
+                    if (String.IsNullOrEmpty(numCol))
                     {
                         logger.Warning(Name, "Falha ao obter número COL, conteúdo vazio. Não será possivel atualizar a lista de módulos ativos.");
                         // Only a missing COL number makes the run return false; remote or thrown
@@ -43,11 +47,11 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent.Monito
                         return false;
                     }
 
-                    string content = LZString.compressToBase64(num_col);
+                    string content = LZString.compressToBase64(numCol);
 
                     // Blocks on the task result, so the run waits for the HTTP response before
                     // touching any module.
-                    var result = httpClientService.PostAsJsonAsync<string, Domain.ValueObjects.Result<System.Collections.Generic.IEnumerable<Domain.Entities.Integracao.Cadastros>>>(content).Result;
+                    var result = httpClientService.PostAsJsonAsync<string, Result<IEnumerable<Cadastros>>>(content).Result;
 
                     if (result.HasError)
                     {
@@ -87,6 +91,6 @@ namespace Soltalin.Integration.Agent.Application.AppServices.Client.Agent.Monito
         /// <summary>
         /// Empty on purpose: this service does no paged sending.
         /// </summary>
-        protected override void SendItem(int page, Domain.ValueObjects.PagesForIntegration pagesForIntegration) { }
+        protected override void SendItem(int page, PagesForIntegration pagesForIntegration) { }
     }
 }
