@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading;
 
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
@@ -113,7 +112,7 @@ namespace Soltalin.Integration.Agent.CrossCutting.IoC
                     }
                     catch (Exception ex) when (ex.CanHandle())
 					{
-                        Logger.Error(Name, String.Format("Erro durante processamento. GUID: {0}", Guid), ex, (IDictionary<string, string>)null);
+                        Logger.Error(Name, String.Format("Erro durante processamento. GUID: {0}", Guid), ex, null);
                     }
 
                     // Skips the wait when a stop was requested during processing.

@@ -27,10 +27,9 @@ namespace Soltalin.Integration.Agent.CrossCutting.IoC.Config.ProcessorTime
             try
             {
                 var baseConfigurationProcessorTimeStrategyOption = 0;
-                var tmp = ConfigurationManager.AppSettings["ProcessorTimeStrategy"];
                 // A missing or non-numeric setting leaves the option at 0, which maps to the
                 // default.
-                int.TryParse(tmp, out baseConfigurationProcessorTimeStrategyOption);
+                int.TryParse(ConfigurationManager.AppSettings["ProcessorTimeStrategy"], out baseConfigurationProcessorTimeStrategyOption);
                 result = GetProcessorTimeStrategyFromSettingValue(
                     baseConfigurationProcessorTimeStrategyOption,
                     ProcessorTimePerformanceCounterStrategy.Instance);
