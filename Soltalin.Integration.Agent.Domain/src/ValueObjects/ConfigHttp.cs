@@ -37,24 +37,22 @@ namespace Soltalin.Integration.Agent.Domain.ValueObjects
 			{
 				ResultadoValidacao.ErrorMessages.Clear();
 
-				// IsNullOrWhiteSpace already covers null and empty, so one blank value adds
-				// exactly one message.
-				if (string.IsNullOrEmpty(IdentityTokenEndPoint) || string.IsNullOrWhiteSpace(IdentityTokenEndPoint))
+				if (string.IsNullOrWhiteSpace(IdentityTokenEndPoint))
 				{
 					ResultadoValidacao.Add(new ErrorMessage("Parametro referente ao identityTokenEndPoint não foi definido"));
 				}
 
-				if (string.IsNullOrEmpty(ClientId) || string.IsNullOrWhiteSpace(ClientId))
+				if (string.IsNullOrWhiteSpace(ClientId))
 				{
 					ResultadoValidacao.Add(new ErrorMessage("Parametro referente ao clientId não foi definido"));
 				}
 
-				if (string.IsNullOrEmpty(Secret) || string.IsNullOrWhiteSpace(Secret))
+				if (string.IsNullOrWhiteSpace(Secret))
 				{
 					ResultadoValidacao.Add(new ErrorMessage("Parametro referente ao secret não foi definido"));
 				}
 
-				if (string.IsNullOrEmpty(Scope) || string.IsNullOrWhiteSpace(Scope))
+				if (string.IsNullOrWhiteSpace(Scope))
 				{
 					ResultadoValidacao.Add(new ErrorMessage("Parametro referente ao scope não foi definido"));
 				}

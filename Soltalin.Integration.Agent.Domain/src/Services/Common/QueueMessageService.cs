@@ -79,7 +79,7 @@ namespace Soltalin.Integration.Agent.Domain.Services.Common
             {
                 // Storage queue names must be lowercase, for example prefix "dev" plus
                 // IntegrationAgent gives "devintegrationagent".
-                var queueName = $"{_queuePrefix}{agent.ToString()}".ToLower();
+                var queueName = $"{_queuePrefix}{agent}".ToLower();
 
                 var queue = QueueClient.GetQueueReference(queueName);
                 // CreateIfNotExists is a network call made the first time each agent is used in
@@ -98,7 +98,7 @@ namespace Soltalin.Integration.Agent.Domain.Services.Common
         {
             // Task-management items go to their own agent queue; every other registration goes to
             // the general one.
-            if (filaIntegracao.CadastroId == ValueObjects.Enum.Cadastro.GestaoTarefas)
+            if (filaIntegracao.CadastroId == Cadastro.GestaoTarefas)
             {
                 return AgentEnumServer.IntegrationGestaoTarefasAgent;
             }

@@ -12,18 +12,18 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Client
     public class CadastroService : ICadastroService
     {
         private readonly ICadastroRepository cadastroRepository;
-        private readonly IEmpresaLicenciadaRepository empresaLicemciadaRepository;
+        private readonly IEmpresaLicenciadaRepository empresaLicenciadaRepository;
 
-        public CadastroService(ICadastroRepository cadastroRepository, IEmpresaLicenciadaRepository empresaLicemciadaRepository)
+        public CadastroService(ICadastroRepository cadastroRepository, IEmpresaLicenciadaRepository empresaLicenciadaRepository)
         {
             if (cadastroRepository == null)
                 throw new ArgumentNullException("cadastroRepository");
 
-            if (empresaLicemciadaRepository == null)
-                throw new ArgumentNullException("empresaLicemciadaRepository");
+            if (empresaLicenciadaRepository == null)
+                throw new ArgumentNullException("empresaLicenciadaRepository");
 
             this.cadastroRepository = cadastroRepository;
-            this.empresaLicemciadaRepository = empresaLicemciadaRepository;
+            this.empresaLicenciadaRepository = empresaLicenciadaRepository;
         }
 
         /// <summary>
@@ -52,7 +52,7 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Client
 
         public string GetNumCol()
         {
-            return empresaLicemciadaRepository.GetCode();
+            return empresaLicenciadaRepository.GetCode();
         }
 
         /// <summary>

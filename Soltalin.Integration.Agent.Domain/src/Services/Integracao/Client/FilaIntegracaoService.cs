@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Soltalin.Integration.Agent.CrossCutting.IoC;
 using Soltalin.Integration.Agent.CrossCutting.IoC.Common;
 using Soltalin.Integration.Agent.Domain.Entities.Integracao;
@@ -44,12 +45,12 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Client
             this.logger = logger;
         }
 
-        public int ChangeStatusError(System.Collections.Generic.IEnumerable<Guid> transacaoUid, Status? status, string retorno)
+        public int ChangeStatusError(IEnumerable<Guid> transacaoUid, Status? status, string retorno)
         {
             return filaIntegracaoRepository.ChangeStatusError(transacaoUid, status, retorno);
         }
 
-        public int ChangeStatusError(System.Collections.Generic.IEnumerable<long> filaIntegracaoIds, Status? status, string retorno)
+        public int ChangeStatusError(IEnumerable<long> filaIntegracaoIds, Status? status, string retorno)
         {
             return filaIntegracaoRepository.ChangeStatusError(filaIntegracaoIds, status, retorno);
         }
@@ -69,12 +70,12 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Client
             return filaIntegracaoRepository.ChangeStatusSuccess(transacaoUid, status, retorno);
         }
 
-        public System.Collections.Generic.IEnumerable<FilaIntegracao> GetItemsToIntegrate(int page)
+        public IEnumerable<FilaIntegracao> GetItemsToIntegrate(int page)
         {
             return filaIntegracaoRepository.GetItemsToIntegrate(page);
         }
 
-        public System.Collections.Generic.IEnumerable<Guid> GetItemsToMonitor(int page)
+        public IEnumerable<Guid> GetItemsToMonitor(int page)
         {
             return filaIntegracaoRepository.GetItemsToMonitor(page);
         }
@@ -155,12 +156,12 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Client
             return pages;
         }
 
-        public System.Collections.Generic.IEnumerable<Domain.Entities.Integracao.FilaIntegracaoESocial> GetItemsToMonitorESocial(int page)
+        public IEnumerable<FilaIntegracaoESocial> GetItemsToMonitorESocial(int page)
         {
             return filaIntegracaoRepository.GetItemsToMonitorESocial(page);
         }
 
-        public System.Collections.Generic.IEnumerable<FilaIntegracaoESocial> GetItemsToIntegrateESocial(int page)
+        public IEnumerable<FilaIntegracaoESocial> GetItemsToIntegrateESocial(int page)
         {
             return filaIntegracaoRepository.GetItemsToIntegrateESocial(page);
         }

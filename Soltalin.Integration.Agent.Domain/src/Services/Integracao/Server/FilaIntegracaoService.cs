@@ -72,15 +72,12 @@ namespace Soltalin.Integration.Agent.Domain.Services.Integracao.Server
                     {
                         try
                         {
-                            var filaItem = item;
-
-
                             // The lambdas tell the helper whether the stored bytes are XML or JSON
                             // and hand it the raw message to read the code from.
-                            empresaLicenciadaCodigoCol = ConfigEmpresaLicenciada.LocalizarEmpresaLicenciadaCol<FilaIntegracao>(filaItem,
+                            empresaLicenciadaCodigoCol = ConfigEmpresaLicenciada.LocalizarEmpresaLicenciadaCol<FilaIntegracao>(item,
                                                                                                                          f => f.TipoMensagem == MsgFormatType.Xml,
-                                                                                                                         f => item.TipoMensagem == MsgFormatType.Json,
-                                                                                                                         f => filaItem.Mensagem
+                                                                                                                         f => f.TipoMensagem == MsgFormatType.Json,
+                                                                                                                         f => f.Mensagem
                                                                                                                         );
 
 
