@@ -6,7 +6,7 @@ set -e
 cd "$(dirname "$0")"
 dotnet build -nologo -v q Soltalin.Integration.Agent.slnx
 bin=Soltalin.Integration.Agent.Client/bin/Debug/net48
-[ -f "$bin/BELVEVIKINT.db" ] || sqlite3 "$bin/BELVEVIKINT.db" < 007_SoltalinIntegrationAgentInfraDat/schema.sql
+[ -f "$bin/BELVEVIKINT.db" ] || sqlite3 "$bin/BELVEVIKINT.db" < Soltalin.Integration.Agent.Infra.DataClient/schema.sql
 mono stubs/Server/bin/Debug/net48/IntegrationServer.exe & server=$!
 cd "$bin"
 rm -f agent.lock
