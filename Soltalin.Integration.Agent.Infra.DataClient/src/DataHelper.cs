@@ -52,10 +52,10 @@ namespace Soltalin.Integration.Agent.Infra.DataClient
             {
                 if (_connectionStringSettings == null)
                 {
-                    /// Connection String apontando para o Database InternalData (Integração Internet)
-                    /// Server Name: Informar o Nome do Servidor da Base BELVEVIKINT
-                    /// Database Name: Informa o Nome do DataBase do Integrador
-                    /// Application Name: (Defaine como "Soltalin.Integration.Agent.Client"
+                    // Connection String apontando para o Database InternalData (Integração Internet)
+                    // Server Name: Informar o Nome do Servidor da Base BELVEVIKINT
+                    // Database Name: Informa o Nome do DataBase do Integrador
+                    // Application Name: (Define como "Soltalin.Integration.Agent.Client")
 
                     string connectionString = string.Empty;
 

@@ -179,18 +179,18 @@ FROM FilaIntegracao F INNER JOIN
         /// DaysForPurgeWarnings days. The day count is negated inside DateAdd. For example, a value
         /// of 30 removes rows last updated 30 or more days ago.
         /// </summary>
-        public int RemoveAll(ConfigPurge ConfigPurge)
+        public int RemoveAll(ConfigPurge configPurge)
         {
-            return DataHelper.Execute(string.Format("DELETE FROM FilaIntegracao WHERE (Status in ({0} , {1}) AND DataAtualizacao <= DateAdd(day, -{2}, NOW())) or (Status = {3} AND DataAtualizacao <= DateAdd(day, -{4}, NOW()))", (int)Status.Confirmado, (int)Status.Erro, ConfigPurge.DaysForPurgeFinalizedAndErrors, (int)Status.ProcessadoAdvertencia, ConfigPurge.DaysForPurgeWarnings));
+            return DataHelper.Execute(string.Format("DELETE FROM FilaIntegracao WHERE (Status in ({0} , {1}) AND DataAtualizacao <= DateAdd(day, -{2}, NOW())) or (Status = {3} AND DataAtualizacao <= DateAdd(day, -{4}, NOW()))", (int)Status.Confirmado, (int)Status.Erro, configPurge.DaysForPurgeFinalizedAndErrors, (int)Status.ProcessadoAdvertencia, configPurge.DaysForPurgeWarnings));
         }
 
         /// <summary>
         /// This predicate must stay identical to the one in RemoveAll, so that the count matches
         /// what a purge would delete.
         /// </summary>
-        public int HasItemForPurge(ConfigPurge ConfigPurge)
+        public int HasItemForPurge(ConfigPurge configPurge)
         {
-            return DataHelper.Get<int>(string.Format("SELECT count(1) FROM FilaIntegracao WHERE (Status IN ({0} , {1}) AND DataAtualizacao <= DateAdd(day, -{2}, NOW())) OR (Status = {3} AND DataAtualizacao <= DateAdd(day, -{4}, NOW()))", (int)Status.Confirmado, (int)Status.Erro, ConfigPurge.DaysForPurgeFinalizedAndErrors, (int)Status.ProcessadoAdvertencia, ConfigPurge.DaysForPurgeWarnings));
+            return DataHelper.Get<int>(string.Format("SELECT count(1) FROM FilaIntegracao WHERE (Status IN ({0} , {1}) AND DataAtualizacao <= DateAdd(day, -{2}, NOW())) OR (Status = {3} AND DataAtualizacao <= DateAdd(day, -{4}, NOW()))", (int)Status.Confirmado, (int)Status.Erro, configPurge.DaysForPurgeFinalizedAndErrors, (int)Status.ProcessadoAdvertencia, configPurge.DaysForPurgeWarnings));
         }
 
         /// <summary>

@@ -40,8 +40,8 @@ namespace Soltalin.Integration.Agent.Domain.Interfaces.Repository.Integracao.Cli
         /// Returns a count, so callers can check for purgeable items before calling RemoveAll with
         /// the same ConfigPurge.
         /// </summary>
-        int HasItemForPurge(ConfigPurge ConfigPurge);
-        int RemoveAll(ConfigPurge ConfigPurge);
+        int HasItemForPurge(ConfigPurge configPurge);
+        int RemoveAll(ConfigPurge configPurge);
         void Remove(long filaIntegracaoId);
         IEnumerable<FilaIntegracaoESocial> GetItemsToIntegrateESocial(int page);
         IEnumerable<FilaIntegracaoESocial> GetItemsToMonitorESocial(int page);
