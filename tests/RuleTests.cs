@@ -10,7 +10,7 @@ using Soltalin.Integration.Agent.Domain.ValueObjects;
 using Soltalin.Integration.Agent.Domain.ValueObjects.Enum;
 using Soltalin.Integration.Agent.Infra.DataClient.Repositories;
 using Xunit;
-using NetworkHelper = Soltalin.Integration.Agent.Infra.Network.DataHelper;
+using Soltalin.Integration.Agent.Infra.Network;
 
 namespace Soltalin.Integration.Agent.Tests
 {
@@ -35,13 +35,13 @@ namespace Soltalin.Integration.Agent.Tests
         [Fact]
         public void Network_status_mapping_treats_only_500_as_an_error_and_shares_the_permission_message()
         {
-            Assert.Equal(Status.Error, NetworkHelper.GetStatus(HttpStatusCode.InternalServerError));
-            Assert.Equal(Status.Blocked, NetworkHelper.GetStatus(HttpStatusCode.BadRequest));
-            Assert.Equal(Status.Blocked, NetworkHelper.GetStatus(HttpStatusCode.OK));
+            Assert.Equal(Status.Error, HttpHelper.GetStatus(HttpStatusCode.InternalServerError));
+            Assert.Equal(Status.Blocked, HttpHelper.GetStatus(HttpStatusCode.BadRequest));
+            Assert.Equal(Status.Blocked, HttpHelper.GetStatus(HttpStatusCode.OK));
 
-            Assert.Equal(NetworkHelper.GetMessageReturned(HttpStatusCode.Unauthorized, "envio"), NetworkHelper.GetMessageReturned(HttpStatusCode.Forbidden, "envio"));
-            Assert.Contains("não identificado no acesso ao serviço de envio", NetworkHelper.GetMessageReturned(HttpStatusCode.OK, "envio"));
-            Assert.DoesNotContain("tentado novamente", NetworkHelper.GetMessageReturned(HttpStatusCode.InternalServerError, "envio"));
+            Assert.Equal(HttpHelper.GetMessageReturned(HttpStatusCode.Unauthorized, "envio"), HttpHelper.GetMessageReturned(HttpStatusCode.Forbidden, "envio"));
+            Assert.Contains("não identificado no acesso ao serviço de envio", HttpHelper.GetMessageReturned(HttpStatusCode.OK, "envio"));
+            Assert.DoesNotContain("tentado novamente", HttpHelper.GetMessageReturned(HttpStatusCode.InternalServerError, "envio"));
         }
 
         [Fact]

@@ -38,29 +38,25 @@ namespace Soltalin.Integration.Agent.Infra.Network
         /// </summary>
         public async Task<Result> PostAsJsonAsync<TResponse>(TResponse json)
         {
-            var res = await PostAsJsonAsync<TResponse, object>(json, content =>
+            return await PostAsJsonAsync<TResponse, object>(json, content =>
             {
                 return new Result<object>();
             });
-
-            return res;
         }
 
         public async Task<Result<TRequest>> PostAsJsonAsync<TResponse, TRequest>(TResponse json)
         {
 
-            var res = await PostAsJsonAsync(json, content =>
+            return await PostAsJsonAsync(json, content =>
             {
                 return new Result<TRequest>(JsonConvert.DeserializeObject<TRequest>(content));
             });
-
-            return res;
         }
         /// <summary>
-        /// Shared path for both public overloads; SuccessResult decides how a 2xx body becomes a
+        /// Shared path for both public overloads; successResult decides how a 2xx body becomes a
         /// result, so parsing errors inside it land in the generic catch below.
         /// </summary>
-        private async Task<Result<TRequest>> PostAsJsonAsync<TResponse, TRequest>(TResponse json, Func<string, Result<TRequest>> SuccessResult)
+        private async Task<Result<TRequest>> PostAsJsonAsync<TResponse, TRequest>(TResponse json, Func<string, Result<TRequest>> successResult)
         {
 
             // Checked before the try block because the final catch reads Config.ServiceName and
@@ -80,7 +76,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
                 // address carry over between requests.
                 using (var client = new HttpClient())
                 {
-                    DataHelper.ConfigHttpClient(client, Config);
+                    HttpHelper.ConfigHttpClient(client, Config);
 
                     using (var response = await client.PostAsJsonAsync(Config.ServerPath, json))
                     {
@@ -92,7 +88,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
                         {
                             logger.Debug(Name, "Servidor respondeu com sucesso");
 
-                            return SuccessResult(content);
+                            return successResult(content);
                         }
                         else
                         {
@@ -100,7 +96,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
 
                             // The caller gets a readable message built from the status code and
                             // service name, not the raw server body, and StatusCode is cleared.
-                            return new Result<TRequest>(DataHelper.GetMessageReturned(response.StatusCode, Config.ServiceName))
+                            return new Result<TRequest>(HttpHelper.GetMessageReturned(response.StatusCode, Config.ServiceName))
                             {
                                 StatusCode = null
                             };
@@ -162,7 +158,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
 
                         // Attaches the access token; if it cannot be obtained, no request is sent
                         // and the token errors are returned joined by commas.
-                        var resConfig = DataHelper.ConfigHttpClientToken(client, Config);
+                        var resConfig = HttpHelper.ConfigHttpClientToken(client, Config);
                         if (resConfig.HasError)
                             return new Result<RequestResult>(string.Join(",", resConfig.ErrorMessages.Select(e => e.Message)));
 
@@ -183,7 +179,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
                             {
                                 IsSuccessStatusCode = response.IsSuccessStatusCode,
                                 Content = content,
-                                StatusCode = DataHelper.GetStatus(response.StatusCode)
+                                StatusCode = HttpHelper.GetStatus(response.StatusCode)
                             });
 
                         }
@@ -234,7 +230,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
                     using (var client = new HttpClient())
                     {
 
-                        var resConfig = DataHelper.ConfigHttpClientToken(client, Config);
+                        var resConfig = HttpHelper.ConfigHttpClientToken(client, Config);
                         if (resConfig.HasError)
                             return new Result<RequestResult<TRequest>>(string.Join(",", resConfig.ErrorMessages.Select(e => e.Message)));
 
@@ -265,7 +261,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
                             }
                             else
                             {
-                                var error = DataHelper.GetMessageReturned(response.StatusCode, Config.ServiceName);
+                                var error = HttpHelper.GetMessageReturned(response.StatusCode, Config.ServiceName);
                                 logger.Warning(Name, $"Servidor respondeu erro - Content: {content}");
                                 // Returning here skips the stop and the duration log, so only
                                 // successful sends report their elapsed time.

@@ -11,7 +11,7 @@ using Soltalin.Integration.Agent.Domain.ValueObjects.Enum;
 
 namespace Soltalin.Integration.Agent.Infra.Network
 {
-    public static class DataHelper
+    public static class HttpHelper
     {
         /// <summary>
         /// Builds a Portuguese message naming the service. All codes except 500 say the step will
@@ -77,52 +77,52 @@ namespace Soltalin.Integration.Agent.Infra.Network
 
         #region Configuração do HttpClient
 
-        public static void ConfigHttpClient(HttpClient client, ConfigHttp Config)
+        public static void ConfigHttpClient(HttpClient client, ConfigHttp config)
         {
             // Setting BaseAddress throws once the client has sent a request, so this must run
             // before the client's first use.
-            client.BaseAddress = new Uri(Config.ServerEndPoint);
+            client.BaseAddress = new Uri(config.ServerEndPoint);
             // Clearing first keeps repeated calls on the same client from piling up duplicate
             // Accept entries.
             client.DefaultRequestHeaders.Accept.Clear();
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         }
 
-        public static Result ConfigHttpClientToken(HttpClient client, ConfigHttp Config)
+        public static Result ConfigHttpClientToken(HttpClient client, ConfigHttp config)
         {
             Result errorResult;
             // Null means no usable token; errorResult then holds the reason and the client is left
             // without its bearer header, base address or Accept header.
-            var accessToken = TryGetValidToken(Config, out errorResult);
+            var accessToken = TryGetValidToken(config, out errorResult);
             if (accessToken == null)
             {
                 return errorResult;
             }
 
             client.SetBearerToken(accessToken.AccessToken);
-            ConfigHttpClient(client, Config);
+            ConfigHttpClient(client, config);
 
             return Result.Success();
         }
 
-        private static JwtToken TryGetValidToken(ConfigHttp Config, out Result errorResult)
+        private static JwtToken TryGetValidToken(ConfigHttp config, out Result errorResult)
         {
             errorResult = null;
 
-            var accessToken = GetTokenFromCache(Config.ClientId);
+            var accessToken = GetTokenFromCache(config.ClientId);
             // Fast path without locking; a null or expired cached token falls through to the
             // locked refresh below.
             if (accessToken == null || !accessToken.IsValid)
             {
-                lock (GetTokenCacheLock(Config.ClientId))
+                lock (GetTokenCacheLock(config.ClientId))
                 {
                     // Re-read under the lock: another thread holding the same client id may have
                     // fetched a fresh token while this one waited, so only the first waiter calls
                     // the identity server.
-                    accessToken = GetTokenFromCache(Config.ClientId);
+                    accessToken = GetTokenFromCache(config.ClientId);
                     if (accessToken == null || !accessToken.IsValid)
                     {
-                        accessToken = TryGetAccessTokenFromIdentity(Config, out errorResult);
+                        accessToken = TryGetAccessTokenFromIdentity(config, out errorResult);
                         if (accessToken == null) return null;
                     }
                 }
@@ -130,7 +130,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
             return accessToken;
         }
 
-        #region ControleTocken        
+        #region ControleToken        
         private static ConcurrentDictionary<string, JwtToken> s_jwtTokenCache = new ConcurrentDictionary<string, JwtToken>();
         private static ConcurrentDictionary<string, object> s_jwtTokenCacheLock = new ConcurrentDictionary<string, object>();
 
@@ -167,15 +167,15 @@ namespace Soltalin.Integration.Agent.Infra.Network
             return locker;
         }
 
-        private static JwtToken TryGetAccessTokenFromIdentity(ConfigHttp Config, out Result errorResult)
+        private static JwtToken TryGetAccessTokenFromIdentity(ConfigHttp config, out Result errorResult)
         {
             errorResult = null;
 
-            var discoveryClient = new TokenClient(new HttpClient(), new TokenClientOptions { Address = Config.IdentityTokenEndPoint, ClientId = Config.ClientId, ClientSecret = Config.Secret });
+            var tokenClient = new TokenClient(new HttpClient(), new TokenClientOptions { Address = config.IdentityTokenEndPoint, ClientId = config.ClientId, ClientSecret = config.Secret });
             // Blocks on the async request with .Result, so the calling thread waits for the
             // identity server; a request that gets no HTTP answer comes back as an error of type
             // Exception, with its message in Error and no Json.
-            var tokenResult = discoveryClient.RequestClientCredentialsTokenAsync(Config.Scope).Result;
+            var tokenResult = tokenClient.RequestClientCredentialsTokenAsync(config.Scope).Result;
             if (tokenResult.IsError)
             {
                 var erroInfo = new StringBuilder(tokenResult.ErrorType == ResponseErrorType.Http ? string.Format("\n\r\t=== FALHA ===\n\r\n\r{0} - {1}", tokenResult.HttpStatusCode, tokenResult.HttpErrorReason) : string.Format("\n\r\t=== FALHA ===\n\r\n\r{0}", tokenResult.Json?.ToString() ?? tokenResult.Error));
@@ -184,9 +184,8 @@ namespace Soltalin.Integration.Agent.Infra.Network
                 return null;
             }
 
-            // The whitespace check already covers null and empty, so a blank token is reported as
-            // an empty authorization token.
-            if (string.IsNullOrEmpty(tokenResult.AccessToken) || string.IsNullOrWhiteSpace(tokenResult.AccessToken))
+            // A blank token is reported as an empty authorization token.
+            if (string.IsNullOrWhiteSpace(tokenResult.AccessToken))
             {
                 errorResult = new Result("Token de Autorização vazio");
                 return null;
@@ -194,7 +193,7 @@ namespace Soltalin.Integration.Agent.Infra.Network
             var ret = new JwtToken(tokenResult);
             // Only a successful, non-blank token is cached; on failure the previous entry is left
             // in place and the next call tries the identity server again.
-            s_jwtTokenCache[Config.ClientId] = ret;
+            s_jwtTokenCache[config.ClientId] = ret;
             return ret;
         }
         #endregion
