@@ -15,6 +15,7 @@ using Soltalin.Integration.Agent.Domain.ValueObjects;
 using Soltalin.Integration.Agent.Infra.DataClient.Repositories;
 using Soltalin.Integration.Agent.Infra.Network;
 using Xunit;
+using static Soltalin.Integration.Agent.Tests.Database;
 
 namespace Soltalin.Integration.Agent.Tests
 {
@@ -34,8 +35,6 @@ namespace Soltalin.Integration.Agent.Tests
         }
 
         private AgentBase Agent(string name) => Service.Agents(new IntegrationAgentService(logger))[name];
-
-        private static object[] Row(string codigo) => Database.Query($"SELECT Status, Retorno, TransacaoUid FROM FilaIntegracao WHERE Codigo = '{codigo}'").Single();
 
         [Fact]
         public void Service_starts_a_worker_thread_per_agent_and_stops_them_all()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Soltalin.Integration.Agent.Application.AppServices.Client.Agent;
@@ -11,6 +10,7 @@ using Soltalin.Integration.Agent.Domain.ValueObjects;
 using Soltalin.Integration.Agent.Infra.Network;
 using TelvorixESocialIntegrador;
 using Xunit;
+using static Soltalin.Integration.Agent.Tests.Database;
 
 namespace Soltalin.Integration.Agent.Tests
 {
@@ -27,7 +27,7 @@ namespace Soltalin.Integration.Agent.Tests
         {
             Database.Reset();
             Server.Start();
-            File.Delete(clsIntegrador.Arquivo);
+            System.IO.File.Delete(clsIntegrador.Arquivo);
             service = new IntegrationAgentService(logger);
         }
 
@@ -39,9 +39,7 @@ namespace Soltalin.Integration.Agent.Tests
             Database.Execute("INSERT INTO FilaIntegracao (CadastroId, Codigo, Status, UsuarioId, TipoMensagem, Mensagem) VALUES (20, ?, 1, ?, 2, ?)", codigo, usuarioId, System.Text.Encoding.UTF8.GetBytes(mensagem));
         }
 
-        private static object[] Row(string codigo) => Database.Query($"SELECT Status, Retorno, TransacaoUid FROM FilaIntegracao WHERE Codigo = '{codigo}'").SingleOrDefault();
-
-        private static List<clsFiltro> Gravados() => File.ReadAllLines(clsIntegrador.Arquivo).Select(JsonConvert.DeserializeObject<clsFiltro>).ToList();
+        private static List<clsFiltro> Gravados() => System.IO.File.ReadAllLines(clsIntegrador.Arquivo).Select(JsonConvert.DeserializeObject<clsFiltro>).ToList();
 
         [Fact]
         public void Sender_posts_each_waiting_event_and_keeps_or_removes_it_by_the_answer()

@@ -78,6 +78,11 @@ namespace Soltalin.Integration.Agent.Tests
         }
 
         /// <summary>
+        /// Status, Retorno and TransacaoUid of the queue row with this code; null when there is none.
+        /// </summary>
+        public static object[] Row(string codigo) => Query($"SELECT Status, Retorno, TransacaoUid FROM FilaIntegracao WHERE Codigo = '{codigo}'").SingleOrDefault();
+
+        /// <summary>
         /// A queue row; the message is the JSON envelope root.EmpresaLicenciada.
         /// </summary>
         public static void AddRow(int cadastroId, string codigo, int status, string col = "000123", int tipoMensagem = 3)
