@@ -1,5 +1,4 @@
 using System;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -31,13 +30,7 @@ namespace Telvorix.Plugins.Tests
             Folha(dirG);
         }
 
-        private void Folha(string pasta)
-        {
-            var config = ConfigurationManager.OpenExeConfiguration(Path.Combine(importador.Parametros["DirP"], "PcGold", "Gps", "GPS010100.exe"));
-            config.AppSettings.Settings.Remove("DirG");
-            config.AppSettings.Settings.Add("DirG", pasta);
-            config.Save();
-        }
+        private void Folha(string pasta) => Examples.Program.ConfigurarFolha(importador.Parametros["DirP"], pasta);
 
         private static Dados Solicitacao(string funcionario)
         {

@@ -65,7 +65,7 @@ namespace Telvorix.Plugins.Examples
         /// <summary>
         /// Points the payroll program (DirP/PcGold/Gps/GPS010100.exe) at the same DirG.
         /// </summary>
-        private static void ConfigurarFolha(string dirP, string dirG)
+        public static void ConfigurarFolha(string dirP, string dirG)
         {
             var programa = Path.Combine(dirP, "PcGold", "Gps", "GPS010100.exe");
             if (!File.Exists(programa)) return;
