@@ -120,7 +120,7 @@ namespace Soltalin.Integration.Agent.Tests
             var usuario = Add(12, Cadastro.Usuario, "000012");
             Add(13, Cadastro.Funcionarios, "000013", prioridade: 1, chave: "Z");
             var bloqueado = Add(14, Cadastro.Funcionarios, "000014", prioridade: 2, chave: "Z");
-            var manager = new IntegrationManagerAppService(queue, Fila(), repositorio, Processo(), logger);
+            using var manager = new IntegrationManagerAppService(queue, Fila(), repositorio, Processo(), logger);
 
             foreach (var item in new[] { usuario, segundo, bloqueado })
             {
